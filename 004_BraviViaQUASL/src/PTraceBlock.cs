@@ -1,0 +1,42 @@
+using System;
+using System.Diagnostics;
+
+namespace BraviVia.QUASL
+{
+	/// <summary>
+	/// Represents a tracing block, giving the ability to indent/unindent
+	/// a block of code.
+	/// </summary>
+	public class PTraceIndent : IDisposable
+	{
+		public PTraceIndent()
+		{
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+
+	/// <summary>
+	/// Used within using of block for indent tracing.
+	/// </summary>
+	public sealed class PTraceBlock : IDisposable
+	{
+		private string m_Message;
+		private TraceLevel m_Level;
+
+		/// <summary>
+		/// The message and level are kept for when the block ends at Dispose.
+		/// </summary>
+		public PTraceBlock(string message, TraceLevel level)
+		{
+			m_Message = message;
+			m_Level = level;
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+}

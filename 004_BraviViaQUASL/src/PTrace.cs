@@ -110,6 +110,7 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void DERR(Exception e)
 		{
+			DERR((PTraceModule)null, e);
 		}
 
 		[Conditional("TRACE")]
@@ -117,22 +118,30 @@ namespace BraviVia.QUASL
 		{
 			if (ShowExceptionStackTrace)
 			{
+				DERR(module, e.ToString());
+			}
+			else
+			{
+				DERR(module, string.Format("{0}: {1}", e.GetType().FullName, e.Message));
 			}
 		}
 
 		[Conditional("TRACE")]
 		public static void DERR(string message)
 		{
+			DERR((PTraceModule)null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void DERR(string format, params object[] args)
 		{
+			DERR((PTraceModule)null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
 		public static void DERR(PTraceModule module, string format, params object[] args)
 		{
+			DERR(module, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -142,22 +151,26 @@ namespace BraviVia.QUASL
 			// Off.
 			if (Level >= TraceLevel.Error)
 			{
+				__WriteLine(module, message, TraceLevel.Error);
 			}
 		}
 
 		[Conditional("TRACE")]
 		public static void DW(string message)
 		{
+			DW((PTraceModule)null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void DW(string format, params object[] args)
 		{
+			DW((PTraceModule)null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
 		public static void DW(PTraceModule module, string format, params object[] args)
 		{
+			DW(module, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -165,22 +178,26 @@ namespace BraviVia.QUASL
 		{
 			if (Level >= TraceLevel.Warning)
 			{
+				__WriteLine(module, message, TraceLevel.Warning);
 			}
 		}
 
 		[Conditional("TRACE")]
 		public static void D1(string message)
 		{
+			D1((PTraceModule)null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void D1(string format, params object[] args)
 		{
+			D1((PTraceModule)null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
 		public static void D1(PTraceModule module, string format, params object[] args)
 		{
+			D1(module, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -188,22 +205,26 @@ namespace BraviVia.QUASL
 		{
 			if (Level >= TraceLevel.Info)
 			{
+				__WriteLine(module, message, TraceLevel.Info);
 			}
 		}
 
 		[Conditional("TRACE")]
 		public static void D2(string message)
 		{
+			D2((PTraceModule)null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void D2(string format, params object[] args)
 		{
+			D2((PTraceModule)null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
 		public static void D2(PTraceModule module, string format, params object[] args)
 		{
+			D2(module, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -211,6 +232,7 @@ namespace BraviVia.QUASL
 		{
 			if (Level >= TraceLevel.Verbose)
 			{
+				__WriteLine(module, message, TraceLevel.Verbose);
 			}
 		}
 
@@ -229,6 +251,7 @@ namespace BraviVia.QUASL
 				// the switch is Off.
 				if (m_Switch.Level != TraceLevel.Off)
 				{
+					__WriteLine(null, message, level);
 				}
 			}
 		}
@@ -240,6 +263,7 @@ namespace BraviVia.QUASL
 			{
 				if (m_Switch.Level != TraceLevel.Off)
 				{
+					__WriteLine(module, message, level);
 				}
 			}
 		}
@@ -249,6 +273,7 @@ namespace BraviVia.QUASL
 		{
 			if (m_Switch.Level != TraceLevel.Off)
 			{
+				__WriteLine(null, message, TraceLevel.Off);
 			}
 		}
 
@@ -257,27 +282,32 @@ namespace BraviVia.QUASL
 		{
 			if (m_Switch.Level != TraceLevel.Off)
 			{
+				__WriteLine(module, message, TraceLevel.Off);
 			}
 		}
 
 		[Conditional("TRACE")]
 		public static void WriteLine(string format, params object[] args)
 		{
+			WriteLine((PTraceModule)null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
 		public static void WriteLine(PTraceModule module, string format, params object[] args)
 		{
+			WriteLine(module, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
 		public static void WriteLineDirect(string format, params object[] args)
 		{
+			WriteLineDirect((PTraceModule)null, format, args);
 		}
 
 		[Conditional("TRACE")]
 		public static void WriteLineDirect(PTraceModule module, string format, params object[] args)
 		{
+			__WriteLine(module, string.Format(format, args), TraceLevel.Off);
 		}
 
 		#endregion
@@ -287,6 +317,7 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void Flush()
 		{
+			Trace.Flush();
 		}
 
 		[Conditional("TRACE")]
@@ -313,6 +344,7 @@ namespace BraviVia.QUASL
 
 			foreach (Assembly assembly in assemblies)
 			{
+				WriteLine(assembly.FullName);
 			}
 		}
 
@@ -326,6 +358,8 @@ namespace BraviVia.QUASL
 			for (int i = 1; i < st.FrameCount; ++i)
 			{
 				StackFrame sf = st.GetFrame(i);
+				MethodBase method = sf.GetMethod();
+				WriteLine("{0}.{1}", method.DeclaringType, method.Name);
 			}
 		}
 		#endregion
@@ -406,6 +440,11 @@ namespace BraviVia.QUASL
 			// Show
 			if (module != null)
 			{
+				Trace.WriteLine(traceText, module.Name);
+			}
+			else
+			{
+				Trace.WriteLine(traceText);
 			}
 		}
 

@@ -11,10 +11,12 @@ namespace BraviVia.QUASL
 	{
 		public PTraceIndent()
 		{
+			PTrace.Indent();
 		}
 
 		public void Dispose()
 		{
+			PTrace.Unindent();
 		}
 	}
 
@@ -33,10 +35,14 @@ namespace BraviVia.QUASL
 		{
 			m_Message = message;
 			m_Level = level;
+			PTrace.WriteLine(m_Message, m_Level);
+			PTrace.Indent();
 		}
 
 		public void Dispose()
 		{
+			PTrace.Unindent();
+			PTrace.WriteLine(m_Message + " - end", m_Level);
 		}
 	}
 }

@@ -59,6 +59,7 @@ namespace BraviVia.QUASL
 		private void DERR(string format, params object[] args)
 		{
 			string text = string.Format(format, args);
+			PTrace.DERR(text);
 			if (m_MsgBox)
 			{
 				// A modal box blocks the calling thread until closed, including the thread that

@@ -13,11 +13,11 @@ namespace BraviVia.QUASL
 		private string m_Name;
 		private TraceSwitch m_Switch = new TraceSwitch("PWatch", "PWatch Switch");
 		/// <summary>
-		/// Start and last-report times both begin at construction, so the first report shows no
-		/// last interval.
+		/// The start time begins at construction and the last-report time before it, so the first
+		/// report shows no last interval.
 		/// </summary>
 		private DateTime m_Time = DateTime.Now;
-		private DateTime m_Last = DateTime.Now;
+		private DateTime m_Last = DateTime.MinValue;
 
 		#endregion
 
@@ -53,6 +53,7 @@ namespace BraviVia.QUASL
 
 		public void Dispose()
 		{
+			WriteLine();
 		}
 
 		#endregion
@@ -62,6 +63,7 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public void WriteLine()
 		{
+			WriteLine(null);
 		}
 
 		[Conditional("TRACE")]
@@ -85,6 +87,10 @@ namespace BraviVia.QUASL
 			}
 			// Each report becomes the base for the next last interval.
 			m_Last = now;
+			if (Level != TraceLevel.Off)
+			{
+				PTrace.WriteLineDirect("{0}", msg);
+			}
 		}
 
 		#region Private Implementation
@@ -93,7 +99,7 @@ namespace BraviVia.QUASL
 		{
 			// Hours only go up to 23; a span of a day or more loses its days, e.g. 25 hours shows
 			// as 01.
-			string str = String.Format("{0}:{1}:{2}.{3})", 
+			string str = String.Format("{0}:{1}:{2}.{3}", 
 				dt.Hours.ToString("D").PadLeft(2, '0'),
 				dt.Minutes.ToString("D").PadLeft(2, '0'),
 				dt.Seconds.ToString("D").PadLeft(2, '0'),

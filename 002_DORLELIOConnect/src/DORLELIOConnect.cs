@@ -46,7 +46,20 @@ namespace DORLELIOConnect
 
     public bool IsVideoFileRegistered(string filepath)
     {
-      return false;
+      if (!InitMediaContext())
+      {
+        return false;
+      }
+
+      try
+      {
+        IPMediaItem item = _media_context.CreateMediaFromFile(filepath);
+        return item != null && _media_context.GetDatabase().ContainsStorage(item, false);
+      }
+      catch
+      {
+        return false;
+      }
     }
 		
 		private bool InitMediaContext()
@@ -98,7 +111,7 @@ namespace DORLELIOConnect
       try
       {
       	IPMediaTransaction transaction =
-          (IPMediaTransaction) _media_context.CreateItem(ItemTypes.eMTIT_Transaction);
+          (IPMediaTransaction) _media_context.CreateItem(ItemTypes.Transaction);
       	// The transaction is created before the media item; if either step throws, the catch
       	// returns null and nothing is executed.
       	new_item = _media_context.CreateMediaFromFile(source_file);
@@ -115,10 +128,10 @@ namespace DORLELIOConnect
 					}			      
 
           // Add a refrence to the item to the transaction to be executed
-      		transaction.AddMedia(new_item, TransactionFlags.eTF_DetectExisting);
+      		transaction.AddMedia(new_item, TransactionFlags.AddOrUpdate);
 
           //Execute actual transaction
-      		_media_context.GetDatabase().ExecuteTransaction(transaction, ExecuteTransactionFlags.eETF_Default);
+      		_media_context.GetDatabase().ExecuteTransaction(transaction, ExecuteTransactionFlags.Clear);
       	}
       }	
       catch

@@ -477,11 +477,11 @@ namespace BraviVia.MediaServer
 
 			catch(MediaServerException)
 			{
-				// When the transaction throws, only the items whose Result is not Succeeded are
+				// When the transaction throws, only the items whose Result is not OK are
 				// reported as rejected. The others in the batch are treated as stored.
 				MediaItemCollection big = new MediaItemCollection(m_Context);
 				foreach(MediaItem item in collection)
-					if(item.Result != BraviVia.MediaServer.MediaServerResult.Succeeded)
+					if(item.Result != BraviVia.MediaServer.MediaServerResult.OK)
 						big.Add(item);
 
 				if(0 < big.Count)
@@ -513,8 +513,8 @@ namespace BraviVia.MediaServer
 			if(value is string)
 			{
 				string text = value as string;
-				string[] values = text.Split(':');
-				return 0;
+				// The inverse of ConvertTo: "00:01:00" gives 600000000 ticks.
+				return TimeSpan.Parse(text, System.Globalization.CultureInfo.InvariantCulture).Ticks;
 			}
 			return base.ConvertFrom (context, culture, value);
 		}

@@ -3,7 +3,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Reflection;
 
-using BraviVia.FilterToolkit;
 using BraviVia.QUASL;
 
 namespace BraviVia.MediaServer {

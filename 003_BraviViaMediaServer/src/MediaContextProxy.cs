@@ -145,7 +145,7 @@ public class MediaContextProxy : MarshalByRefObject, IPMediaContext, IPComMediaC
 	// Private Properties
 	private IPMediaTag IPMediaTag {
 		get {
-			IPMediaTag mediaTag = (IPMediaTag)m_Context;
+			IPMediaTag mediaTag = m_Context as IPMediaTag;
 			if (mediaTag == null)
 				throw new MediaServerException(MediaServerResult.NotSupported);
 			return mediaTag;

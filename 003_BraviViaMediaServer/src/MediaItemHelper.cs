@@ -77,8 +77,8 @@ namespace BraviVia.MediaServer
         }
       }
 
-      // The file was just read, so the item is no longer flagged as missing.
-      prop.Info &= ~InfoFlags.Missing;
+      // The file was just read, so the item is no longer flagged as broken.
+      prop.Info &= ~InfoFlags.StorageBroken;
       ((IPPropertiesPrivate)item).DBLastSyncedDate = System.DateTime.UtcNow;
 
       if (updateDB == true)

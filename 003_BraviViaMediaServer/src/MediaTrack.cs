@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Collections;
 using System.Data;
 using System.Xml.Serialization;
-using Pinnacle.Common;
-using BraviVia.MediaServer.Mmsh;
 
 namespace BraviVia.MediaServer
 {

@@ -107,6 +107,12 @@ namespace BraviVia.MediaServer
 		{
 			if (!IsRunning)
 				return;
+
+			m_ConvertThread.Abort();
+			m_ConvertThread.Join();
+			Disconnect();
+			m_bIsRunning = false;
+			m_Events     = null;
 		}
 
 		/// <summary>

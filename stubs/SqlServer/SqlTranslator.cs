@@ -96,6 +96,8 @@ namespace SqlServerStandIn
 					tokens[i] = "last_insert_rowid";
 				else if (t.Equals("INFORMATION_SCHEMA.TABLES", StringComparison.OrdinalIgnoreCase))
 					tokens[i] = "(SELECT 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%')";
+				else if (t.Equals("LIMIT", StringComparison.OrdinalIgnoreCase))
+					tokens[i] = "[" + t + "]";   // a column name in T-SQL, a keyword in SQLite
 				else if (t.Equals("TOP", StringComparison.OrdinalIgnoreCase) && IsAfterSelect(tokens, i))
 					MoveTopToLimit(tokens, i);
 			}

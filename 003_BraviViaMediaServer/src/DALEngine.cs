@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Reflection;
+using System.Runtime.Remoting;
 using System.Runtime.Serialization;
 using System.Text;
 
@@ -96,19 +97,19 @@ namespace BraviVia.MediaServer
 			{
 				PropertyInfo prop = (PropertyInfo)fields[i];
 				string name = "@p" + i.ToString(CultureInfo.InvariantCulture);
-				parameters[i] = ToParameter(name, prop.PropertyType, prop.GetValue(obj, null));
+				parameters[i] = ToParameter(name, prop.PropertyType, GetValue(prop, obj));
 				string separator = i == 0 ? "" : ", ";
 				columns.Append(separator).Append(Quote(Column(prop)));
 				values.Append(separator).Append(name);
 				sets.Append(separator).Append(Quote(Column(prop))).Append(" = ").Append(name);
 			}
-			int id = Convert.ToInt32(key.GetValue(obj, null));
+			int id = Convert.ToInt32(GetValue(key, obj));
 			parameters[fields.Count] = new DALParameter("@key", DbType.Int32, id);
 
 			if (id == 0)
 			{
 				string sql = string.Format("INSERT INTO {0} ({1}) VALUES ({2}); SELECT CAST(SCOPE_IDENTITY() AS int);", TableName(type), columns, values);
-				key.SetValue(obj, Convert.ToInt32(ExecQuery_Scalar(sql, parameters)), null);
+				SetValue(key, obj, Convert.ToInt32(ExecQuery_Scalar(sql, parameters)));
 			}
 			else
 			{
@@ -173,8 +174,27 @@ namespace BraviVia.MediaServer
 				object value = reader.GetValue((int)ordinals[attrs[0].ColumnName]);
 				if (value is DBNull)
 					continue;
-				prop.SetValue(obj, FromDb(value, prop.PropertyType), null);
+				SetValue(prop, obj, FromDb(value, prop.PropertyType));
 			}
+		}
+
+		/// <summary>
+		/// A media item of another process (a client's item in the server's transaction) is read
+		/// through its own GetProperty, as reflection on its remoting proxy misreads value types.
+		/// </summary>
+		private static object GetValue(PropertyInfo prop, object obj)
+		{
+			if (RemotingServices.IsTransparentProxy(obj) && obj is IPMediaItem)
+				return ((IPMediaItem)obj).GetProperty(prop.Name);
+			return prop.GetValue(obj, null);
+		}
+
+		private static void SetValue(PropertyInfo prop, object obj, object value)
+		{
+			if (RemotingServices.IsTransparentProxy(obj) && obj is IPMediaItem)
+				((IPMediaItem)obj).SetProperty(prop.Name, value);
+			else
+				prop.SetValue(obj, value, null);
 		}
 
 		private static object FromDb(object value, Type type)

@@ -83,7 +83,10 @@ namespace Belikov.GenuineChannels.GenuineTcp
 			if (tcpUrl != null && !tcpUrl.StartsWith("tcp://", StringComparison.OrdinalIgnoreCase))
 				return null;
 			IMessageSink sink = m_Inner.CreateMessageSink(tcpUrl, remoteChannelData, out objectURI);
-			return sink == null ? null : new WatchingSink(sink, url != null ? url : objectURI);
+			IChannelDataStore store = remoteChannelData as IChannelDataStore;
+			if (url == null && store != null && store.ChannelUris.Length > 0)
+				url = store.ChannelUris[0];
+			return sink == null ? null : new WatchingSink(sink, url);
 		}
 
 		private static string ToTcp(string url)
@@ -107,7 +110,7 @@ namespace Belikov.GenuineChannels.GenuineTcp
 			{
 				m_Next = next;
 				Uri uri;
-				m_Server = Uri.TryCreate(url, UriKind.Absolute, out uri) ? uri.Authority : url;
+				m_Server = Uri.TryCreate(url, UriKind.Absolute, out uri) ? uri.Authority : "" + url;
 			}
 
 			public IMessageSink NextSink
@@ -115,8 +118,18 @@ namespace Belikov.GenuineChannels.GenuineTcp
 				get { return m_Next; }
 			}
 
+			/// <summary>The inner TCP channel's server knows the object by its tcp:// address.</summary>
+			private static IMessage ToTcpMessage(IMessage msg)
+			{
+				string uri = msg.Properties["__Uri"] as string;
+				if (uri != null)
+					msg.Properties["__Uri"] = ToTcp(uri);
+				return msg;
+			}
+
 			public IMessage SyncProcessMessage(IMessage msg)
 			{
+				ToTcpMessage(msg);
 				IMessage ret;
 				try
 				{
@@ -135,7 +148,7 @@ namespace Belikov.GenuineChannels.GenuineTcp
 
 			public IMessageCtrl AsyncProcessMessage(IMessage msg, IMessageSink replySink)
 			{
-				return m_Next.AsyncProcessMessage(msg, replySink);
+				return m_Next.AsyncProcessMessage(ToTcpMessage(msg), replySink);
 			}
 
 			private static bool IsConnectionError(Exception e)

@@ -1,7 +1,7 @@
 // Stand-in for Belikov.GenuineChannels.GenuineTcp.GenuineTcpChannel (a remoting channel library
 // that no registry serves): a "gtcp" channel carried by Mono's own TCP remoting channel, bound to
 // and naming 127.0.0.1 only. It also serves tcp:// URLs, which the ObjRefs of its objects carry,
-// so calls back to a client work. A call that cannot reach its server or breaks raises
+// so calls back to a client work. A call that fails while its server takes no connections raises
 // ConnectToServerFailed or ConnectionBroken; the first call that gets through after that raises
 // ServerReconnected.
 using System;
@@ -135,14 +135,13 @@ namespace Belikov.GenuineChannels.GenuineTcp
 				{
 					ret = m_Next.SyncProcessMessage(msg);
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
-					if (IsConnectionError(e))
-						Report(false);
+					Report(Reachable());
 					throw;
 				}
 				IMethodReturnMessage methodReturn = ret as IMethodReturnMessage;
-				Report(methodReturn == null || !IsConnectionError(methodReturn.Exception));
+				Report(methodReturn == null || methodReturn.Exception == null || Reachable());
 				return ret;
 			}
 
@@ -151,14 +150,23 @@ namespace Belikov.GenuineChannels.GenuineTcp
 				return m_Next.AsyncProcessMessage(ToTcpMessage(msg), replySink);
 			}
 
-			private static bool IsConnectionError(Exception e)
+			/// <summary>
+			/// After a failed call: whether the server still takes connections, which tells a
+			/// broken connection from an error of the call itself.
+			/// </summary>
+			private bool Reachable()
 			{
-				for (; e != null; e = e.InnerException)
+				try
 				{
-					if (e is SocketException || e is System.IO.IOException)
-						return true;
+					Uri uri = new Uri("tcp://" + m_Server);
+					using (TcpClient probe = new TcpClient())
+						probe.Connect(uri.Host, uri.Port);
+					return true;
 				}
-				return false;
+				catch (Exception)
+				{
+					return false;
+				}
 			}
 
 			private void Report(bool ok)

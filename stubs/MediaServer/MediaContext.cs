@@ -19,6 +19,7 @@ namespace MediaServerStandIn
 		private readonly string m_Name;
 		private readonly string m_Owner;
 		private readonly string m_MediaBasePath;
+		private readonly string m_DbServer;
 		private readonly Hashtable m_Directories = new Hashtable();
 		private readonly Hashtable m_Patterns = new Hashtable();
 		private MediaDbAdapter m_Adapter;
@@ -29,7 +30,7 @@ namespace MediaServerStandIn
 		{
 			m_Server = server;
 			m_Name = name;
-			DbServer = dbServer;
+			m_DbServer = dbServer;
 			DbName = Regex.Replace(name, @"[^A-Za-z0-9_]", "_");
 			m_Owner = owner;
 			m_MediaBasePath = mediaBasePath;
@@ -41,7 +42,7 @@ namespace MediaServerStandIn
 		{
 			m_Server = server;
 			m_Name = e.GetAttribute("name");
-			DbServer = e.GetAttribute("dbServer");
+			m_DbServer = e.GetAttribute("dbServer");
 			DbName = e.GetAttribute("dbName");
 			m_Owner = e.GetAttribute("owner");
 			m_MediaBasePath = e.GetAttribute("mediaBasePath");
@@ -53,7 +54,12 @@ namespace MediaServerStandIn
 			Open();
 		}
 
-		internal string DbServer { get; private set; }
+		/// <summary>The SQL server of the database; the stand-in's own when none was named.</summary>
+		internal string DbServer
+		{
+			get { return string.IsNullOrEmpty(m_DbServer) ? m_Server.SqlServer : m_DbServer; }
+		}
+
 		internal string DbName { get; private set; }
 
 		/// <summary>Makes the database when it is missing and brings an older one up to date.</summary>
@@ -69,7 +75,7 @@ namespace MediaServerStandIn
 		{
 			XmlElement e = doc.CreateElement("context");
 			e.SetAttribute("name", m_Name);
-			e.SetAttribute("dbServer", DbServer);
+			e.SetAttribute("dbServer", m_DbServer);
 			e.SetAttribute("dbName", DbName);
 			e.SetAttribute("owner", m_Owner);
 			e.SetAttribute("mediaBasePath", m_MediaBasePath);

@@ -117,7 +117,11 @@ namespace MediaServerStandIn
 				throw new MediaServerException(MediaServerResult.PartiallyFailed, string.Format("{0} of {1} items failed", failed, trans.Count));
 		}
 
-		private static void Stamp(IPMediaItem item, bool created)
+		/// <summary>
+		/// Sets the modification date, and the creation date of a new item; an update of an item
+		/// that does not know its creation date keeps the stored one.
+		/// </summary>
+		private void Stamp(IPMediaItem item, bool created)
 		{
 			IPPropertiesPrivate dates = item as IPPropertiesPrivate;
 			if (dates == null)
@@ -125,6 +129,11 @@ namespace MediaServerStandIn
 			DateTime now = DateTime.Now;
 			if (created)
 				dates.DBCreationDate = now;
+			else if (dates.DBCreationDate == DateConstants.UnknownDate)
+			{
+				lock (m_Adapter)
+					dates.DBCreationDate = (DateTime)m_Adapter.ExecQuery_Scalar(string.Format("SELECT DBCreationDate FROM {0} WHERE ID = @id;", m_Adapter.TableNameForMediaItemType(item.ItemType)), new DALParameter("@id", DbType.Int32, item.ID));
+			}
 			dates.DBLastModifiedDate = now;
 		}
 

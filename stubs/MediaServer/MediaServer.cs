@@ -95,7 +95,7 @@ namespace MediaServerStandIn
 					if (context.GetName() == contextName)
 						throw new MediaServerException(MediaServerResult.ParameterError, "Media context exists: " + contextName);
 				}
-				m_Contexts.Add(new MediaContext(this, contextName, string.IsNullOrEmpty(dbServerOrPath) ? m_SqlServer : dbServerOrPath, owner, mediaBasePath));
+				m_Contexts.Add(new MediaContext(this, contextName, dbServerOrPath, owner, mediaBasePath));
 				Save();
 			}
 		}

@@ -1,0 +1,432 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Runtime.Remoting.Channels;
+using System.Text;
+using System.Threading;
+using BraviVia.MediaServer;
+using DORLELIOConnect;
+using Xunit;
+
+namespace BraviVia.Tests.MediaServer
+{
+	[Collection("MediaServer")]
+	public class ClientTests
+	{
+		readonly MediaServerFixture f;
+
+		public ClientTests(MediaServerFixture fixture)
+		{
+			f = fixture;
+		}
+
+		IPMediaItem Store(IPMediaContext ctx, string name, long duration)
+		{
+			IPMediaItem item = ctx.CreateMediaFromFile(f.NewFile(name));
+			if (duration != 0)
+				item.SetProperty("?Duration", duration);
+			Execute(ctx, item, MediaDatabaseAction.Add, TransactionFlags.Clear);
+			return item;
+		}
+
+		static IPMediaTransaction Execute(IPMediaContext ctx, IPMediaItem item, MediaDatabaseAction action, TransactionFlags flags)
+		{
+			IPMediaTransaction t = (IPMediaTransaction)ctx.CreateItem(ItemTypes.Transaction);
+			if (action == MediaDatabaseAction.Add) t.AddMedia(item, flags);
+			else if (action == MediaDatabaseAction.Update) t.UpdateMedia(item, flags);
+			else t.RemoveMedia(item, flags);
+			ctx.GetDatabase().ExecuteTransaction(t, ExecuteTransactionFlags.Clear);
+			return t;
+		}
+
+		static T Load<T>(IPMediaContext ctx, ItemTypes type, int id) where T : IPMediaItem
+		{
+			T item = (T)ctx.CreateItem(type);
+			item.ID = id;
+			item.UpdateFromDB();
+			return item;
+		}
+
+		[Fact]
+		public void ConnectsAndManagesContexts()
+		{
+			IPMediaServerProxy proxy = f.Proxy;
+			Assert.Same(proxy, new MediaServerProxyCreator().CreateProxy());
+			Assert.True(proxy.IsConnected);
+			Assert.True(proxy.IsLocal);
+			Assert.Contains(ContextNames.DefaultContext, proxy.GetMediaContextNames());
+			Assert.Same(proxy.GetMediaContext(null), proxy.GetMediaContext(ContextNames.DefaultContext));
+
+			proxy.AddMediaContext("Second", null, "tester", Path.Combine(f.DataFolder, "second"));
+			IPMediaContext second = proxy.GetMediaContext("Second");
+			Assert.Equal("Second", second.GetName());
+			Assert.Equal(Path.Combine(f.DataFolder, "second", "Video"), second.GetMediaDirectory(ItemTypes.Video));
+			proxy.DeleteMediaContext("Second", true);
+			Assert.DoesNotContain("Second", proxy.GetMediaContextNames());
+			MediaServerException e = Assert.Throws<MediaServerException>(() => proxy.GetMediaContext("Missing"));
+			Assert.Equal(MediaServerResult.ParameterError, e.Result);
+		}
+
+		[Fact]
+		public void ItemsAreAddedUpdatedAndRemovedThroughTransactions()
+		{
+			IPMediaContext ctx = f.Context;
+			Assert.Equal(MediaServerResult.Failed, Assert.Throws<MediaServerException>(() => ctx.CreateMediaFromFile(f.DataFolder + "/none.mp3")).Result);
+			Assert.Equal(MediaServerResult.UnknownFileType, Assert.Throws<MediaServerException>(() => ctx.CreateMediaFromFile(f.NewFile("a.txt"))).Result);
+
+			IPMediaItem item = ctx.CreateMediaFromFile(f.NewFile("song.mp3"));
+			Assert.Equal(ItemTypes.Audio, item.ItemType);
+			Assert.Equal("song", item.DisplayName);
+			Assert.Equal(200L, ((IPPropertiesBase)item).FileSize);
+			IPMediaTransaction t = Execute(ctx, item, MediaDatabaseAction.Add, TransactionFlags.AddOrUpdate);
+			Assert.Equal(1u, t.DbItemsAdded);
+			Assert.True(ctx.GetDatabase().Contains(item), "contains");
+
+			// The same path again with AddOrUpdate updates the stored item.
+			IPMediaItem again = ctx.CreateMediaFromFile(((IPPropertiesBase)item).StoragePath);
+			((IPPropertiesTags)again).Genre = "Jazz";
+			t = Execute(ctx, again, MediaDatabaseAction.Add, TransactionFlags.AddOrUpdate);
+			Assert.Equal(0u, t.DbItemsAdded);
+			Assert.Equal(1u, t.DbItemsUpdated);
+			Assert.Equal(item.ID, again.ID);
+
+			AudioItem read = Load<AudioItem>(ctx, ItemTypes.Audio, item.ID);
+			Assert.Equal("Jazz", read.Genre);
+			Assert.True(read.DBCreationDate > DateTime.Now.AddMinutes(-5), "created " + read.DBCreationDate);
+			Assert.True(read.SetProperty("PlayCount", "3"), "set");
+			Assert.True(read.SetNextEnum("MediaRating"), "next");
+			read.UpdateDB(false);
+			AudioItem copy = (AudioItem)ctx.CreateItem(ItemTypes.Audio);
+			copy.CopyFrom(Load<AudioItem>(ctx, ItemTypes.Audio, item.ID));
+			Assert.Equal(3, copy.GetProperty("PlayCount"));
+			Assert.Equal(read.MediaRating, copy.MediaRating);
+			Assert.True(copy.SetPrevEnum("MediaRating"));
+			Assert.Equal(MediaRatings.None, copy.MediaRating);
+
+			MediaItemIdentifier id = new MediaItemIdentifier(item.ID, ItemTypes.Audio);
+			Assert.Equal("Jazz", ((IPPropertiesTags)id.CreateMediaItem(ctx)).Genre);
+
+			t = Execute(ctx, read, MediaDatabaseAction.Remove, TransactionFlags.Clear);
+			Assert.Equal(1u, t.DbItemsRemoved);
+			Assert.False(ctx.GetDatabase().Contains(item));
+			Assert.False(ctx.GetDatabase().ContainsStorage(again, false));
+		}
+
+		[Fact]
+		public void FolderImporterImportsInBatchesAndRejectsUnknownFiles()
+		{
+			string dir = Path.GetDirectoryName(f.NewFile("folder.jpg"));
+			for (int i = 0; i < 55; i++)
+				File.WriteAllBytes(Path.Combine(dir, "track" + i + ".mp3"), new byte[10]);
+			File.WriteAllText(Path.Combine(dir, "notes.xyz"), "x");
+			Directory.CreateDirectory(Path.Combine(dir, "sub"));
+			File.WriteAllBytes(Path.Combine(dir, "sub", "clip.avi"), new byte[10]);
+			Directory.CreateDirectory(Path.Combine(dir, "skip"));
+			File.WriteAllBytes(Path.Combine(dir, "skip", "other.mp3"), new byte[10]);
+
+			FolderImporter importer = new FolderImporter(f.Context);
+			importer.Path = dir;
+			importer.IncludeSubdirectories = true;
+			importer.ExcludeSubdirectories = "skip$";
+			importer.Filter = null;
+			importer.StartTime = DateTime.Now;
+			ArrayList batches = new ArrayList();
+			ArrayList rejected = new ArrayList();
+			int detected = 0;
+			importer.FileDetected += delegate(IPMediaItem item) { detected++; return true; };
+			importer.FileRejected += delegate(IPMediaItem item) { rejected.Add(item.Result); return true; };
+			importer.DatabaseChanged += delegate(uint added, uint updated, uint failed) { batches.Add(added); return true; };
+			bool done = false;
+			importer.Done += delegate(string path) { done = true; return true; };
+
+			Assert.Equal(57u, importer.GetFileCount());
+			importer.Run();
+			Assert.True(done);
+			Assert.Equal(56, detected);
+			Assert.Equal(new object[] { MediaServerResult.UnknownFileType }, rejected.ToArray());
+			Assert.Equal(new object[] { 50u, 5u, 1u }, batches.ToArray());
+		}
+
+		[Fact]
+		public void PlaylistsKeepTracksWithShiftedTimes()
+		{
+			IPMediaContext ctx = f.Context;
+			long s = TimeSpan.TicksPerSecond;
+			IPMediaItem a = Store(ctx, "a.mp3", 10 * s), b = Store(ctx, "b.mp3", 20 * s), c = Store(ctx, "c.mp3", 30 * s);
+
+			IPMediaPlaylist playlist = MediaPlaylist.CreateForType(ctx, ItemTypes.Audio);
+			IPMediaTrack track = MediaTrack.CreateForType(ctx, ItemTypes.Audio);
+			playlist.Add(track);
+			track.Add(a);
+			track.Add(b);
+			track.Insert(1, c);
+			Assert.Equal(new long[] { 0, 10, 40 }, Starts(track, s));
+			track.RemoveAt(0);
+			Assert.Equal(new long[] { 0, 30 }, Starts(track, s));
+			track.MoveMedia(new int[] { 1 }, 0);
+			Assert.Equal(new long[] { 0, 20 }, Starts(track, s));
+			track.SetMediaDuration(0, 5 * s);
+			Assert.Equal(new long[] { 0, 5 }, Starts(track, s));
+			Assert.Equal("b", track.GetMediaItemLite(0).DisplayName);
+			Assert.Throws<MediaServerException>(() => track.Add(ctx.CreateItem(ItemTypes.Video)));
+			track.ShuffleMedia();
+			Assert.Equal(2, track.Count);
+			track.MoveMedia(new int[] { 1 }, 0);
+			if (((IPMediaItem)track[0]).ID != b.ID)
+				track.MoveMedia(new int[] { 1 }, 0);
+
+			playlist.DisplayName = "Saved playlist";
+			playlist.UpdateDB(false);
+			Assert.NotEqual(0, playlist.ID);
+
+			IPMediaPlaylist loaded = Load<IPMediaPlaylist>(ctx, ItemTypes.AudioPlaylist, playlist.ID);
+			Assert.Equal("Saved playlist", loaded.DisplayName);
+			IPMediaTrack loadedTrack = (IPMediaTrack)loaded[0];
+			Assert.Equal(new[] { b.ID, c.ID }, new[] { ((IPMediaItem)loadedTrack[0]).ID, ((IPMediaItem)loadedTrack[1]).ID });
+			Assert.Equal(Starts(track, s), Starts(loadedTrack, s));
+
+			// Removing a media item removes its track items too.
+			Execute(ctx, c, MediaDatabaseAction.Remove, TransactionFlags.Clear);
+			Assert.Equal(1, ((IPMediaTrack)Load<IPMediaPlaylist>(ctx, ItemTypes.AudioPlaylist, playlist.ID)[0]).Count);
+		}
+
+		static long[] Starts(IPMediaTrack track, long unit)
+		{
+			long[] starts = new long[track.Count];
+			for (int i = 0; i < starts.Length; i++)
+			{
+				long start, end, mediaStart, mediaEnd;
+				track.GetMediaTimes(i, out start, out end, out mediaStart, out mediaEnd);
+				starts[i] = start / unit;
+			}
+			return starts;
+		}
+
+		[Fact]
+		public void ItemsAreLinked()
+		{
+			IPMediaContext ctx = f.Context;
+			IPMediaDatabase db = ctx.GetDatabase();
+			IPMediaItem song = Store(ctx, "linked.mp3", 0);
+			IPMediaItem keyword = (IPMediaItem)ctx.CreateItem(ItemTypes.AudioKeyword);
+			keyword.DisplayName = "Live";
+			Execute(ctx, keyword, MediaDatabaseAction.Add, TransactionFlags.Clear);
+			Assert.NotEqual(0, keyword.ID);
+
+			db.AddLink(song, keyword);
+			Assert.True(db.ExistsLink(song, keyword));
+			Assert.True(db.IsLinked(song, ItemTypes.AudioKeyword, LinkDirections.ParentToChild));
+			Assert.False(db.IsLinked(song, ItemTypes.Video, LinkDirections.ParentToChild));
+			Assert.True(db.IsLinked(keyword, ItemTypes.AnyMedia, LinkDirections.ChildToParent));
+			IPMediaCollection linked = db.GetLinkedItems(song, ItemTypes.AnyMedia, LinkDirections.ParentToChild);
+			Assert.Equal("Live", ((IPMediaItem)linked[0]).DisplayName);
+
+			db.RemoveLink(song, keyword);
+			Assert.False(db.ExistsLink(song, keyword));
+			Assert.Null(db.GetLinkedItems(song, ItemTypes.AnyMedia, LinkDirections.ParentToChild));
+		}
+
+		class Sink : MarshalByRefObject, IPMediaDatabaseSink
+		{
+			public readonly ArrayList Items = new ArrayList();
+			public void HasChanged(IList items) { lock (Items) Items.AddRange(items); }
+		}
+
+		[Fact]
+		public void ChangeNoticesReachSinksItemsAndQueries()
+		{
+			IPMediaContext ctx = f.Context;
+			IPMediaDatabase db = ctx.GetDatabase();
+			Sink sink = new Sink();
+			db.Advise(sink);
+			IPMediaItem song = Store(ctx, "notice.mp3", 0);
+			IPMediaDatabaseSinkItem notice = (IPMediaDatabaseSinkItem)sink.Items[0];
+			Assert.Equal(song.ID, notice.ItemID);
+			Assert.Equal(MediaDatabaseAction.Add, notice.Action);
+
+			AudioItem item = Load<AudioItem>(ctx, ItemTypes.Audio, song.ID);
+			int itemChanges = 0;
+			item.Changed += delegate(IList rows) { itemChanges++; };
+			IPMediaQuery query = (IPMediaQuery)ctx.CreateItem(ItemTypes.MediaQuery);
+			query.QueryItemType = ItemTypes.Audio;
+			query.Condition = "$ID = " + song.ID;
+			query.Execute();
+			IList changedRows = null;
+			query.Changed += delegate(IList rows) { changedRows = rows; };
+
+			item.PlayCount = 7;
+			item.UpdateDB(false);
+			Assert.Equal(MediaDatabaseAction.Update, ((IPMediaDatabaseSinkItem)sink.Items[1]).Action);
+			Assert.True(itemChanges > 0);
+			Assert.Equal(new object[] { 0 }, new ArrayList(changedRows).ToArray());
+
+			db.Unadvise(sink);
+			Store(ctx, "unseen.mp3", 0);
+			Assert.Equal(2, sink.Items.Count);
+		}
+
+		[Fact]
+		public void BackupImportRemapsTrackItemsAndLinks()
+		{
+			f.Proxy.AddMediaContext("Backup", null, "tester", Path.Combine(f.DataFolder, "backup"));
+			try
+			{
+				IPMediaContext ctx = f.Proxy.GetMediaContext("Backup");
+				IPMediaItem first = Store(ctx, "first.mp3", 0), second = Store(ctx, "second.mp3", 0);
+				IPMediaItem keyword = (IPMediaItem)ctx.CreateItem(ItemTypes.AudioKeyword);
+				keyword.DisplayName = "Favourite";
+				Execute(ctx, keyword, MediaDatabaseAction.Add, TransactionFlags.Clear);
+				ctx.GetDatabase().AddLink(second, keyword);
+				IPMediaPlaylist playlist = MediaPlaylist.CreateForType(ctx, ItemTypes.Audio);
+				IPMediaTrack track = MediaTrack.CreateForType(ctx, ItemTypes.Audio);
+				playlist.Add(track);
+				track.Add(second);
+				playlist.UpdateDB(false);
+
+				string file = Path.Combine(f.DataFolder, "backup.xml");
+				MediaDatabaseBackup backup = new MediaDatabaseBackup();
+				backup.MediaContext = ctx;
+				backup.Export(file);
+				while (backup.IsWorking) Thread.Sleep(50);
+				backup.Import(file);
+				while (backup.IsWorking) Thread.Sleep(50);
+
+				IPMediaQuery songs = Query(ctx, ItemTypes.Audio, "$StoragePath = '" + ((IPPropertiesBase)second).StoragePath + "'", "$ID DESC");
+				Assert.Equal(2, songs.Count);
+				int newSong = ((IPMediaItem)songs[0]).ID;
+				Assert.NotEqual(second.ID, newSong);
+				IPMediaQuery playlists = Query(ctx, ItemTypes.AudioPlaylist, null, "$ID DESC");
+				IPMediaPlaylist imported = Load<IPMediaPlaylist>(ctx, ItemTypes.AudioPlaylist, ((IPMediaItem)playlists[0]).ID);
+				Assert.NotEqual(playlist.ID, imported.ID);
+				Assert.Equal(newSong, ((IPMediaItem)((IPMediaTrack)imported[0])[0]).ID);
+				IPMediaQuery links = Query(ctx, ItemTypes.MediaLink, null, "$ID DESC");
+				Assert.Equal(2, links.Count);
+				Assert.Equal(newSong, ((MediaLink)links[0]).SrcID);
+				Assert.NotEqual(keyword.ID, ((MediaLink)links[0]).DstID);
+			}
+			finally
+			{
+				f.Proxy.DeleteMediaContext("Backup", true);
+			}
+		}
+
+		static IPMediaQuery Query(IPMediaContext ctx, ItemTypes type, string condition, string sorting)
+		{
+			IPMediaQuery query = (IPMediaQuery)ctx.CreateItem(ItemTypes.MediaQuery);
+			query.QueryItemType = type;
+			query.Condition = condition;
+			query.Sorting = sorting;
+			query.Execute();
+			return query;
+		}
+
+		static void WriteId3v1(string path, string title, string artist, string album, byte genre)
+		{
+			byte[] tag = new byte[128];
+			Encoding.ASCII.GetBytes("TAG").CopyTo(tag, 0);
+			Encoding.ASCII.GetBytes(title).CopyTo(tag, 3);
+			Encoding.ASCII.GetBytes(artist).CopyTo(tag, 33);
+			Encoding.ASCII.GetBytes(album).CopyTo(tag, 63);
+			tag[127] = genre;
+			using (FileStream s = File.Open(path, FileMode.Append))
+				s.Write(tag, 0, tag.Length);
+		}
+
+		[Fact]
+		public void PinsAndTags()
+		{
+			IPMediaContext ctx = f.Context;
+			Assert.Equal("0000", ctx.GetAccessPIN(ParentalControls.DVD_Teenage));
+			ctx.SetAccessPIN(ParentalControls.DVD_Teenage, "1234");
+			Assert.Equal("1234", ctx.GetAccessPIN(ParentalControls.DVD_Teenage));
+			Assert.Equal("0000", ctx.GetAccessPIN(ParentalControls.DVD_Adult));
+
+			string file = f.NewFile("tagged.mp3");
+			WriteId3v1(file, "Waterloo", "ABBA", "Waterloo", 13);
+			IPPropertiesTags item = (IPPropertiesTags)ctx.CreateMediaFromFile(file);
+			Assert.Equal(new[] { "Waterloo", "ABBA", "Waterloo", "Pop" }, new[] { item.Title, item.Artist, item.Album, item.Genre });
+
+			item.Title = "Mamma Mia";
+			item.Genre = "Rock";
+			((IPMediaTag)ctx).WriteToFile((IPMediaItem)item, 0);
+			IPPropertiesTags reread = (IPPropertiesTags)ctx.CreateMediaFromFile(file);
+			Assert.Equal(new[] { "Mamma Mia", "Rock" }, new[] { reread.Title, reread.Genre });
+		}
+
+		[Fact]
+		public void DorlelioConnectRegistersVideoFiles()
+		{
+			string file = f.NewFile("movie.avi");
+			IPMSConnect connect = new CPMSConnect();
+			Assert.False(connect.IsVideoFileRegistered(file));
+			Assert.True(connect.RegisterVideoFile(file, "Drama"));
+			Assert.True(connect.IsVideoFileRegistered(file));
+			IPMediaQuery videos = Query(f.Context, ItemTypes.Video, "$StoragePath = '" + file + "'", null);
+			Assert.Equal("Drama", ((IPPropertiesTags)videos[0]).Genre);
+
+			Assert.False(connect.RegisterVideoFile(file + ".missing"));
+			Assert.False(connect.IsVideoFileRegistered(file + ".missing"));
+		}
+
+		[Fact]
+		public void ConnectsWithARemotingConfigFile()
+		{
+			IPMediaServerProxy proxy = f.Proxy;
+			string config = Path.Combine(f.DataFolder, "client.config");
+			File.WriteAllText(config,
+				"<configuration><system.runtime.remoting><application>" +
+				"<channels><channel type=\"Belikov.GenuineChannels.GenuineTcp.GenuineTcpChannel, GenuineChannels\" port=\"0\" /></channels>" +
+				"<client><wellknown type=\"BraviVia.MediaServer.IPMediaServer, BraviVia.MediaServer\" url=\"gtcp://127.0.0.1:26000/MediaServer.binary\" /></client>" +
+				"</application></system.runtime.remoting></configuration>");
+			proxy.Disconnect();
+			Assert.False(proxy.IsConnected);
+			try
+			{
+				proxy.Connect(config);
+				Assert.True(proxy.IsConnected);
+				Assert.Contains(ContextNames.DefaultContext, proxy.GetMediaContextNames());
+			}
+			finally
+			{
+				proxy.Disconnect();
+				ChannelServices.UnregisterChannel(ChannelServices.GetChannel("gtcp"));
+				proxy.Connect();
+			}
+		}
+
+		[Fact]
+		public void ShutdownAndRestartAreReportedAndContextsFetchedAgain()
+		{
+			IPMediaServerProxy proxy = f.Proxy;
+			IPMediaContext before = proxy.GetMediaContext(ContextNames.DefaultContext);
+			bool shutdown = false, restarted = false;
+			MediaServerShutdown onShutdown = delegate { shutdown = true; };
+			MediaServerRestarted onRestart = delegate { restarted = true; };
+			proxy.MediaServerShutdownEvent += onShutdown;
+			proxy.MediaServerRestartedEvent += onRestart;
+			try
+			{
+				f.Stop();
+				Assert.ThrowsAny<Exception>(() => proxy.GetMediaContextNames());
+				Assert.True(shutdown);
+
+				f.Start();
+				for (int i = 0; i < 20 && !restarted; i++)
+				{
+					try { proxy.GetMediaContextNames(); }
+					catch (Exception) { Thread.Sleep(250); }
+				}
+				Assert.True(restarted);
+				IPMediaContext after = proxy.GetMediaContext(ContextNames.DefaultContext);
+				Assert.NotSame(before, after);
+				Assert.Equal(ContextNames.DefaultContext, after.GetName());
+				Assert.Equal("0000", after.GetAccessPIN(ParentalControls.DVD_General));
+			}
+			finally
+			{
+				proxy.MediaServerShutdownEvent -= onShutdown;
+				proxy.MediaServerRestartedEvent -= onRestart;
+			}
+		}
+	}
+}

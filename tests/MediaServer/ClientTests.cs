@@ -106,6 +106,16 @@ namespace BraviVia.Tests.MediaServer
 			MediaItemIdentifier id = new MediaItemIdentifier(item.ID, ItemTypes.Audio);
 			Assert.Equal("Jazz", ((IPPropertiesTags)id.CreateMediaItem(ctx)).Genre);
 
+			// An item that fails does not stop the others, and the transaction reports it.
+			IPMediaItem good = ctx.CreateMediaFromFile(f.NewFile("good.mp3"));
+			IPMediaItem orphan = (IPMediaItem)ItemFactory.CreateItem(ItemTypes.Audio);
+			orphan.ID = 99999;
+			t = (IPMediaTransaction)ctx.CreateItem(ItemTypes.Transaction);
+			t.UpdateMedia(orphan, TransactionFlags.Clear);
+			t.AddMedia(good, TransactionFlags.Clear);
+			Assert.Equal(MediaServerResult.PartiallyFailed, Assert.Throws<MediaServerException>(() => ctx.GetDatabase().ExecuteTransaction(t, ExecuteTransactionFlags.Clear)).Result);
+			Assert.Equal(new object[] { 1u, 1u, MediaServerResult.Failed, MediaServerResult.OK }, new object[] { t.DbItemsAdded, t.DbItemsFailed, orphan.Result, good.Result });
+
 			t = Execute(ctx, read, MediaDatabaseAction.Remove, TransactionFlags.Clear);
 			Assert.Equal(1u, t.DbItemsRemoved);
 			Assert.False(ctx.GetDatabase().Contains(item));
@@ -221,6 +231,14 @@ namespace BraviVia.Tests.MediaServer
 			IPMediaCollection linked = db.GetLinkedItems(song, ItemTypes.AnyMedia, LinkDirections.ParentToChild);
 			Assert.Equal("Live", ((IPMediaItem)linked[0]).DisplayName);
 
+			foreach (ItemTypes type in new ItemTypes[] { ItemTypes.AudioTag, ItemTypes.AudioMetadata, ItemTypes.AudioVariation })
+			{
+				IPMediaItem part = (IPMediaItem)ctx.CreateItem(type);
+				part.DisplayName = type.ToString();
+				Execute(ctx, part, MediaDatabaseAction.Add, TransactionFlags.Clear);
+				Assert.Equal(type.ToString(), Load<IPMediaItem>(ctx, type, part.ID).DisplayName);
+			}
+
 			db.RemoveLink(song, keyword);
 			Assert.False(db.ExistsLink(song, keyword));
 			Assert.Null(db.GetLinkedItems(song, ItemTypes.AnyMedia, LinkDirections.ParentToChild));
@@ -330,6 +348,31 @@ namespace BraviVia.Tests.MediaServer
 			tag[127] = genre;
 			using (FileStream s = File.Open(path, FileMode.Append))
 				s.Write(tag, 0, tag.Length);
+		}
+
+		[Fact]
+		public void ContextPatternsMapPathsAndProperties()
+		{
+			IPMediaContext ctx = f.Context;
+			string dir = Path.Combine(f.DataFolder, "music");
+			ctx.SetMediaDirectory(ItemTypes.Audio, dir);
+			ctx.SetMediaFilename(ItemTypes.Audio, "<Artist>/<Album>/<Title>");
+			Assert.Equal("<Artist>/<Album>/<Title>", ctx.GetMediaFilename(ItemTypes.Audio));
+			Assert.Equal("<Genre>/<Grouping>/<Title>", ctx.GetMediaFilename(ItemTypes.Video));
+
+			AudioItem item = (AudioItem)ctx.CreateItem(ItemTypes.Audio);
+			item.StorageType = StorageTypes.File;
+			item.Artist = "Abba";
+			item.Album = "Gold";
+			item.Title = "SOS";
+			ctx.SetPathFromProperties(item, ".mp3");
+			Assert.Equal(dir + "/Abba/Gold/SOS.mp3", item.StoragePath);
+
+			AudioItem back = (AudioItem)ctx.CreateItem(ItemTypes.Audio);
+			back.StorageType = StorageTypes.File;
+			back.StoragePath = dir + "/Queen/Jazz/Mustapha.mp3";
+			ctx.SetPropertiesFromPath(back);
+			Assert.Equal(new[] { "Queen", "Jazz", "Mustapha" }, new[] { back.Artist, back.Album, back.Title });
 		}
 
 		[Fact]

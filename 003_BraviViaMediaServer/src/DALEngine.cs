@@ -261,7 +261,7 @@ namespace BraviVia.MediaServer
 			return ((BaseFieldAttribute[])prop.GetCustomAttributes(typeof(BaseFieldAttribute), true))[0].ColumnName;
 		}
 
-		private static string Quote(string name)
+		protected static string Quote(string name)
 		{
 			return "[" + name.Replace("]", "]]") + "]";
 		}
@@ -389,7 +389,7 @@ namespace BraviVia.MediaServer
 			{
 				conn.Open();
 				SqlCommand cmd = conn.CreateCommand();
-				cmd.CommandText = "CREATE DATABASE [" + database.Replace("]", "]]") + "];";
+				cmd.CommandText = "CREATE DATABASE " + Quote(database) + ";";
 				cmd.ExecuteNonQuery();
 			}
 		}

@@ -425,7 +425,8 @@ namespace SqlServerStandIn
 			}
 			else if ((m = SpColumns.Match(statement)).Success)
 			{
-				Query("SELECT '" + m.Groups[3].Value.Replace("'", "''") + "' AS TABLE_NAME, name AS COLUMN_NAME, type AS TYPE_NAME FROM pragma_table_info('" + m.Groups[3].Value.Replace("'", "''") + "')", parameters, w, done, more);
+				string table = m.Groups[3].Value.Replace("'", "''");
+				Query("SELECT '" + table + "' AS TABLE_NAME, name AS COLUMN_NAME, type AS TYPE_NAME FROM pragma_table_info('" + table + "')", parameters, w, done, more);
 				return;
 			}
 			else

@@ -8,8 +8,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Serialization;
 using System.Text;
 
-using BraviVia.PDBEngine;
-
 namespace BraviVia.MediaServer
 {
 	/// <summary>
@@ -42,7 +40,7 @@ namespace BraviVia.MediaServer
 			m_ConnectionString = connectionString;
 		}
 
-		public virtual string ConnectionString
+		public string ConnectionString
 		{
 			get { return m_ConnectionString; }
 			set { m_ConnectionString = value; }
@@ -261,7 +259,7 @@ namespace BraviVia.MediaServer
 			return ((BaseFieldAttribute[])prop.GetCustomAttributes(typeof(BaseFieldAttribute), true))[0].ColumnName;
 		}
 
-		protected static string Quote(string name)
+		private static string Quote(string name)
 		{
 			return "[" + name.Replace("]", "]]") + "]";
 		}
@@ -299,22 +297,12 @@ namespace BraviVia.MediaServer
 	/// <summary>
 	/// The data access layer on SQL Server through SqlClient.
 	/// </summary>
-	public class DALSqlEngine : DALEngine, IPDBEngine
+	public class DALSqlEngine : DALEngine
 	{
 		private SqlConnection m_Connection;
 
 		public DALSqlEngine(string connectionString) : base(connectionString)
 		{
-		}
-
-		public override string ConnectionString
-		{
-			get { return base.ConnectionString; }
-			set
-			{
-				Disconnect();
-				base.ConnectionString = value;
-			}
 		}
 
 		/// <summary>
@@ -335,63 +323,11 @@ namespace BraviVia.MediaServer
 			}
 		}
 
-		public void Connect()
-		{
-			IDbConnection conn = Connection;
-		}
-
 		public void Disconnect()
 		{
 			if (m_Connection != null)
 				m_Connection.Close();
 			m_Connection = null;
-		}
-
-		public bool IsConnected
-		{
-			get { return m_Connection != null && m_Connection.State == ConnectionState.Open; }
-		}
-
-		/// <summary>
-		/// Whether the database of the connection string exists; tried on a connection of its own.
-		/// </summary>
-		public bool Exists
-		{
-			get
-			{
-				try
-				{
-					using (SqlConnection conn = new SqlConnection(ConnectionString))
-						conn.Open();
-					return true;
-				}
-				catch (SqlException e)
-				{
-					if (e.Number == 4060)
-						return false;
-					throw;
-				}
-			}
-		}
-
-		/// <summary>
-		/// Creates the database of the connection string, logged in to master as Admin.
-		/// </summary>
-		public void Create(string Admin, string Password)
-		{
-			SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(ConnectionString);
-			string database = builder.InitialCatalog;
-			builder.InitialCatalog = "master";
-			builder.IntegratedSecurity = false;
-			builder.UserID = Admin;
-			builder.Password = Password;
-			using (SqlConnection conn = new SqlConnection(builder.ConnectionString))
-			{
-				conn.Open();
-				SqlCommand cmd = conn.CreateCommand();
-				cmd.CommandText = "CREATE DATABASE " + Quote(database) + ";";
-				cmd.ExecuteNonQuery();
-			}
 		}
 	}
 }

@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace SqlServerStandIn
 {
-	public class SqlServer : IDisposable
+	public class SqlServer
 	{
 		private readonly TcpListener m_Listener;
 		private readonly Dictionary<string, int> m_Generations = new Dictionary<string, int>();
@@ -43,16 +43,6 @@ namespace SqlServerStandIn
 			m_AcceptThread = new Thread(Accept);
 			m_AcceptThread.IsBackground = true;
 			m_AcceptThread.Start();
-		}
-
-		public void Stop()
-		{
-			m_Listener.Stop();
-		}
-
-		public void Dispose()
-		{
-			Stop();
 		}
 
 		private void Accept()

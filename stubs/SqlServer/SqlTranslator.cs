@@ -9,9 +9,9 @@ namespace SqlServerStandIn
 {
 	/// <summary>
 	/// Splits a batch into statements and rewrites each: TOP n to LIMIT n, IDENTITY columns,
-	/// SCOPE_IDENTITY and @@IDENTITY, INFORMATION_SCHEMA.TABLES, ALTER TABLE with several columns,
-	/// case-insensitive varchar columns, N'' literals, and date literals to SQL Server's day
-	/// numbers (days since 1900-01-01, the time of day as the fraction).
+	/// SCOPE_IDENTITY, INFORMATION_SCHEMA.TABLES, ALTER TABLE with several columns,
+	/// case-insensitive varchar columns, and date literals to SQL Server's day numbers (days
+	/// since 1900-01-01, the time of day as the fraction).
 	/// </summary>
 	public static class SqlTranslator
 	{
@@ -88,10 +88,6 @@ namespace SqlServerStandIn
 				string t = tokens[i];
 				if (t.StartsWith("'"))
 					tokens[i] = Literal(t);
-				else if ((t == "N" || t == "n") && i + 1 < tokens.Count && tokens[i + 1].StartsWith("'"))
-					tokens[i] = "";
-				else if (t.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase))
-					tokens[i] = "last_insert_rowid()";
 				else if (t.Equals("SCOPE_IDENTITY", StringComparison.OrdinalIgnoreCase))
 					tokens[i] = "last_insert_rowid";
 				else if (t.Equals("INFORMATION_SCHEMA.TABLES", StringComparison.OrdinalIgnoreCase))

@@ -130,6 +130,7 @@ namespace BraviVia.Translation
 		public void Remove(ITranslatorProvider provider)
 		{
 			m_Providers.Remove(provider);
+			if(provider == m_MasterProvider) m_MasterProvider = null;
 			__Reload();
 		}
 

@@ -54,7 +54,7 @@ namespace BraviVia.Translation
 					MyXmlStringTableWriter.WriteStartElement(BraviVia.Translation.Consts.STRING_ELEMENT);
 					WriteStringAttributes(MyXmlStringTableWriter, Key);
 					MyXmlStringTableWriter.WriteString(Value);
-					MyXmlStringTableWriter.WriteEndElement();
+					MyXmlStringTableWriter.WriteFullEndElement();
 				}
 
 				MyXmlStringTableWriter.WriteEndElement();

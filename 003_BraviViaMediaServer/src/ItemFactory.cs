@@ -76,8 +76,8 @@ namespace BraviVia.MediaServer {
 
 		public static PropertyDescriptorCollection GetItemProperties(ItemTypes ItemType, bool bUIPropertiesOnly) {
 
-			// If we already have item descriptors for this type in the hashtable, then use them.
-			if (s_PropertyDescHash.ContainsKey(ItemType)) {
+			// If we already have UI item descriptors for this type in the hashtable, then use them.
+			if (bUIPropertiesOnly && s_PropertyDescHash.ContainsKey(ItemType)) {
 				return s_PropertyDescHash[ItemType] as PropertyDescriptorCollection;
 			}
 

@@ -130,8 +130,8 @@ namespace BraviVia.MediaServer
 		}
 
 		/// <summary>
-		/// Returns null for an unknown direction or no matches. Each result is built from DstType
-		/// and DstID, so ChildToParent also returns the link destination, which is the given item.
+		/// Returns null for an unknown direction or no matches. Each result is the other end of a
+		/// link: its destination for ParentToChild, its source for ChildToParent.
 		/// </summary>
 		public IPMediaCollection GetLinkedItems(IPMediaItem Item, ItemTypes LinkItemType, LinkDirections LinkDirection)
 		{
@@ -189,8 +189,8 @@ namespace BraviVia.MediaServer
 			for (int i = 0; i < query.Count; i++)
 			{
 				MediaLink link = (MediaLink)query[i];
-				IPMediaItem child = (IPMediaItem)m_Context.CreateItem(link.DstType);
-				child.ID = link.DstID;
+				IPMediaItem child = (IPMediaItem)m_Context.CreateItem(LinkDirection == LinkDirections.ChildToParent ? link.SrcType : link.DstType);
+				child.ID = LinkDirection == LinkDirections.ChildToParent ? link.SrcID : link.DstID;
 				child.UpdateFromDB();
 
 				result.Add(child);

@@ -675,9 +675,9 @@ namespace BraviVia.MediaServer
                 local += " ASC";
 
             // always add stable secondary sort keys for media items
-            if (   ItemType == ItemTypes.Audio
-                || ItemType == ItemTypes.Video
-                || ItemType == ItemTypes.Image)
+            if (   QueryItemType == ItemTypes.Audio
+                || QueryItemType == ItemTypes.Video
+                || QueryItemType == ItemTypes.Image)
             {
                 // for sure a really special case
                 if (sortProperty.Name == "Artist")

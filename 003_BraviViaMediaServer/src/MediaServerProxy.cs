@@ -252,6 +252,8 @@ namespace BraviVia.MediaServer
 				throw new MediaServerException(MediaServerResult.NotConnected);
 
 			m_MediaServer.DeleteMediaContext(contextName, bRemoveDatabase);
+			lock(this)
+				m_ContextTable.Remove(contextName);
 		}
 
 

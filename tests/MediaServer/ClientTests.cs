@@ -63,7 +63,7 @@ namespace BraviVia.Tests.MediaServer
 			Assert.Equal(Path.Combine(f.DataFolder, "second", "Video"), second.GetMediaDirectory(ItemTypes.Video));
 			proxy.DeleteMediaContext("Second", true);
 			Assert.DoesNotContain("Second", proxy.GetMediaContextNames());
-			MediaServerException e = Assert.Throws<MediaServerException>(() => proxy.GetMediaContext("Missing"));
+			MediaServerException e = Assert.Throws<MediaServerException>(() => proxy.GetMediaContext("Second"));
 			Assert.Equal(MediaServerResult.ParameterError, e.Result);
 		}
 
@@ -230,6 +230,9 @@ namespace BraviVia.Tests.MediaServer
 			Assert.True(db.IsLinked(keyword, ItemTypes.AnyMedia, LinkDirections.ChildToParent));
 			IPMediaCollection linked = db.GetLinkedItems(song, ItemTypes.AnyMedia, LinkDirections.ParentToChild);
 			Assert.Equal("Live", ((IPMediaItem)linked[0]).DisplayName);
+			IPMediaCollection parents = db.GetLinkedItems(keyword, ItemTypes.AnyMedia, LinkDirections.ChildToParent);
+			Assert.Equal(song.ID, ((IPMediaItem)parents[0]).ID);
+			Assert.Equal(song.ItemType, ((IPMediaItem)parents[0]).ItemType);
 
 			foreach (ItemTypes type in new ItemTypes[] { ItemTypes.AudioTag, ItemTypes.AudioMetadata, ItemTypes.AudioVariation })
 			{

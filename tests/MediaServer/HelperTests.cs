@@ -51,6 +51,7 @@ namespace BraviVia.Tests.MediaServer
 			Assert.Equal("Title", props["Title"].DisplayName);
 			Assert.False(props["Title"].IsReadOnly);
 			Assert.True(props["aBitRate"].IsReadOnly);
+			Assert.True(ItemFactory.GetItemProperties(ItemTypes.Audio, false).Count > props.Count);
 
 			MediaItemCollection collection = (MediaItemCollection)ItemFactory.CreateItem(ItemTypes.MediaCollection);
 			Assert.IsAssignableFrom<IBindingList>(collection);

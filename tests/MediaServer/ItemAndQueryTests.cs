@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using BraviVia.MediaServer;
 using Xunit;
 
@@ -48,8 +49,8 @@ namespace BraviVia.Tests.MediaServer
 		{
 			string genre = NewGenre();
 			SqlServerFixture.StoreAudio("A", "Zed", genre, 5, 400, 10 * TimeSpan.TicksPerSecond);
-			SqlServerFixture.StoreAudio("B", "Abe", genre, 0, 300, 20 * TimeSpan.TicksPerSecond);
 			SqlServerFixture.StoreAudio("C", "Abe", genre, 2, 500, 30 * TimeSpan.TicksPerSecond);
+			SqlServerFixture.StoreAudio("B", "Abe", genre, 0, 300, 20 * TimeSpan.TicksPerSecond);
 
 			MediaDatabaseQuery query = (MediaDatabaseQuery)ItemFactory.CreateItem(ItemTypes.MediaQuery);
 			query.DbAdapter = SqlServerFixture.Shared;
@@ -68,6 +69,13 @@ namespace BraviVia.Tests.MediaServer
 			query.Execute();
 			Assert.Equal(1, query.Count);
 			Assert.Equal("C", ((AudioItem)query[0]).Title);
+
+			// bound sorting adds the album, disc, track and title keys for media items
+			query.ExtendedCondition = null;
+			query.Limit = 0;
+			query.Sorting = null;
+			query.ApplySort(ItemFactory.GetItemProperties(ItemTypes.Audio, true)["Artist"], ListSortDirection.Descending);
+			Assert.Equal(new[] { "A", "B", "C" }, new[] { ((AudioItem)query[0]).Title, ((AudioItem)query[1]).Title, ((AudioItem)query[2]).Title });
 
 			MediaItemPropertyQuery values = (MediaItemPropertyQuery)ItemFactory.CreateItem(ItemTypes.MediaPropertyQuery);
 			values.DbAdapter = SqlServerFixture.Shared;

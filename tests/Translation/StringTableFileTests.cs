@@ -21,6 +21,7 @@ namespace BraviVia.Tests.Translation
 				table.LanguageName = "Deutsch";
 				table.AddString("b", "Zwei & drei");
 				table.AddString("a", "Eins");
+				table.AddString("e", "");
 				new XmlStringTableWriter(dir.File("t_de.xml"), table).Write();
 
 				XmlStringTableReader reader = new XmlStringTableReader(dir.File("t_de.xml"));
@@ -32,6 +33,7 @@ namespace BraviVia.Tests.Translation
 				Assert.Equal(table.ReferenceCultureId, read.ReferenceCultureId);
 				Assert.Equal("Zwei & drei", read.GetString("b"));
 				Assert.Equal("Eins", read.GetString("a"));
+				Assert.Equal("", read.GetString("e"));
 			}
 		}
 

@@ -21,7 +21,8 @@ namespace BraviVia.Tests.Translation
 				CultureInfo changed = null;
 				t.CultureChanged += delegate(CultureInfo c) { changed = c; };
 
-				t.Add(new XmlTranslatorProvider(dir.Path, "Master"), true);
+				XmlTranslatorProvider master = new XmlTranslatorProvider(dir.Path, "Master");
+				t.Add(master, true);
 				t.Add(new XmlTranslatorProvider(dir.Path, "Other"), false);
 				Assert.Equal("Haupttitel", t.Localize("title"));
 				Assert.Equal("Nur hier", t.Localize("only"));
@@ -32,6 +33,11 @@ namespace BraviVia.Tests.Translation
 				Assert.Equal("fr", changed.Name);
 				Assert.Equal("Master title", t.Localize("title"));
 				Assert.Equal("only", t.Localize("only"));
+
+				// a removed master leaves neither its strings nor its cultures
+				t.Remove(master);
+				Assert.Equal("title", t.Localize("title"));
+				Assert.Throws<NullReferenceException>(() => t.Cultures(GetCulturesMode.Master));
 			}
 		}
 

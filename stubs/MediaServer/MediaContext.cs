@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -69,6 +70,16 @@ namespace MediaServerStandIn
 			if (m_Adapter.DatabaseInfo.GetVersion() < Versions.Database)
 				m_Adapter.UpdateDbVersion();
 			m_Database = new MediaDatabase(this, m_Adapter);
+		}
+
+		/// <summary>
+		/// Closes the adapter's connection and empties SqlClient's pool of it, so that no session
+		/// keeps the database in use when it is dropped.
+		/// </summary>
+		internal void Close()
+		{
+			m_Adapter.Disconnect();
+			SqlConnection.ClearPool(new SqlConnection(m_Adapter.ConnectionString));
 		}
 
 		internal XmlElement ToXml(XmlDocument doc)
@@ -256,7 +267,8 @@ namespace MediaServerStandIn
 		{
 			using (TagLib.File file = OpenMp3(Item))
 			{
-				TagLib.Tag tag = file.GetTag(TagLib.TagTypes.Id3v1, true);
+				// every tag of the file, the ID3v2 tag that TagLib keeps beside the ID3v1 one included
+				TagLib.Tag tag = file.Tag;
 				IPPropertiesTags tags = (IPPropertiesTags)Item;
 				tag.Title = tags.Title;
 				tag.Performers = new string[] { tags.Artist };

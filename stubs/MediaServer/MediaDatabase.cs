@@ -52,7 +52,9 @@ namespace MediaServerStandIn
 		/// <summary>
 		/// Runs the items in order, those queued while it runs included, each between the
 		/// IPExecuteTransaction calls of an item that has them; sets each item's Result and the
-		/// counts, tells the sinks, and throws PartiallyFailed when an item failed.
+		/// counts, tells the sinks, and throws PartiallyFailed when an item failed. AddOrUpdate
+		/// updates a stored item (by its ID or its storage path); a plain Add of a stored storage
+		/// path fails with DuplicateMedia.
 		/// </summary>
 		public void ExecuteTransaction(IPMediaTransaction Transaction, ExecuteTransactionFlags Flags)
 		{
@@ -68,10 +70,12 @@ namespace MediaServerStandIn
 				{
 					MediaDatabaseAction action = entry.Action;
 					bool addOrUpdate = (entry.Flags & TransactionFlags.AddOrUpdate) != 0;
-					if (action == MediaDatabaseAction.Add && addOrUpdate && m_Adapter.ContainsStorage(item, true))
+					if (action == MediaDatabaseAction.Add && addOrUpdate && (m_Adapter.Contains(item) || m_Adapter.ContainsStorage(item, true)))
 						action = MediaDatabaseAction.Update;
 					else if (action == MediaDatabaseAction.Update && addOrUpdate && item.ID == 0)
 						action = MediaDatabaseAction.Add;
+					else if (action == MediaDatabaseAction.Add && m_Adapter.ContainsStorage(item, false))
+						throw new MediaServerException(MediaServerResult.DuplicateMedia, ((IPPropertiesBase)item).StoragePath);
 
 					if (action == MediaDatabaseAction.Add)
 					{

@@ -108,7 +108,10 @@ namespace MediaServerStandIn
 				m_Contexts.Remove(context);
 				Save();
 				if (bRemoveDatabase)
+				{
+					context.Close();
 					MediaDbAdapter.Delete(context.DbServer, context.DbName, m_SqlUserPass);
+				}
 			}
 		}
 

@@ -10,8 +10,8 @@ namespace SqlServerStandIn
 	/// <summary>
 	/// Splits a batch into statements and rewrites each: TOP n to LIMIT n, IDENTITY columns,
 	/// SCOPE_IDENTITY, INFORMATION_SCHEMA.TABLES, ALTER TABLE with several columns,
-	/// case-insensitive varchar columns, and date literals to SQL Server's day numbers (days
-	/// since 1900-01-01, the time of day as the fraction).
+	/// case-insensitive varchar columns, LIKE patterns' bracket escapes, and date literals to SQL
+	/// Server's day numbers (days since 1900-01-01, the time of day as the fraction).
 	/// </summary>
 	public static class SqlTranslator
 	{
@@ -22,6 +22,7 @@ namespace SqlServerStandIn
 		static readonly Regex Identity = new Regex(@"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", RegexOptions.IgnoreCase);
 		static readonly Regex Varchar = new Regex(@"\b(n?varchar\s*\(\s*\d+\s*\))", RegexOptions.IgnoreCase);
 		static readonly Regex DateTimeType = new Regex(@"\bdatetime\b", RegexOptions.IgnoreCase);
+		static readonly Regex LikeClass = new Regex(@"\[([_%\[])\]");
 		static readonly Regex AlterAdd = new Regex(@"^\s*ALTER\s+TABLE\s+(\S+)\s+ADD\s+(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
 		public static double ToDays(DateTime value)
@@ -87,7 +88,7 @@ namespace SqlServerStandIn
 			{
 				string t = tokens[i];
 				if (t.StartsWith("'"))
-					tokens[i] = Literal(t);
+					tokens[i] = Previous(tokens, i).Equals("LIKE", StringComparison.OrdinalIgnoreCase) ? LikePattern(t) : Literal(t);
 				else if (t.Equals("SCOPE_IDENTITY", StringComparison.OrdinalIgnoreCase))
 					tokens[i] = "last_insert_rowid";
 				else if (t.Equals("INFORMATION_SCHEMA.TABLES", StringComparison.OrdinalIgnoreCase))
@@ -119,15 +120,31 @@ namespace SqlServerStandIn
 			return token;
 		}
 
-		static bool IsAfterSelect(List<string> tokens, int i)
+		/// <summary>
+		/// T-SQL's one-character classes [_], [%] and [[] as SQLite escapes: '\' escapes the
+		/// wildcards, itself included, under ESCAPE '\'.
+		/// </summary>
+		static string LikePattern(string token)
+		{
+			string pattern = LikeClass.Replace(token.Replace("\\", "\\\\"), m => m.Groups[1].Value == "[" ? "[" : "\\" + m.Groups[1].Value);
+			return pattern + " ESCAPE '\\'";
+		}
+
+		/// <summary>The token before i that is not white space; "" at the start.</summary>
+		static string Previous(List<string> tokens, int i)
 		{
 			for (int j = i - 1; j >= 0; j--)
 			{
-				if (tokens[j].Trim().Length == 0)
-					continue;
-				return tokens[j].Equals("SELECT", StringComparison.OrdinalIgnoreCase) || tokens[j].Equals("DISTINCT", StringComparison.OrdinalIgnoreCase);
+				if (tokens[j].Trim().Length > 0)
+					return tokens[j];
 			}
-			return false;
+			return "";
+		}
+
+		static bool IsAfterSelect(List<string> tokens, int i)
+		{
+			string previous = Previous(tokens, i);
+			return previous.Equals("SELECT", StringComparison.OrdinalIgnoreCase) || previous.Equals("DISTINCT", StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>

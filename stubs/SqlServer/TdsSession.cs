@@ -346,7 +346,8 @@ namespace SqlServerStandIn
 				{
 					if (m_Db != null)
 						m_Db.Dispose();
-					m_Db = new SqliteConnection("Data Source=" + m_Server.FileOf(m_Database) + ";Version=3;Default Timeout=30");
+					// only CREATE DATABASE makes a file: a session whose database was dropped fails
+					m_Db = new SqliteConnection("Data Source=" + m_Server.FileOf(m_Database) + ";Version=3;Default Timeout=30;FailIfMissing=True");
 					m_Db.Open();
 					m_DbGeneration = generation;
 				}

@@ -65,6 +65,13 @@ namespace BraviVia.Tests.MediaServer
 			Assert.DoesNotContain("Second", proxy.GetMediaContextNames());
 			MediaServerException e = Assert.Throws<MediaServerException>(() => proxy.GetMediaContext("Second"));
 			Assert.Equal(MediaServerResult.ParameterError, e.Result);
+
+			// the name added again is a new context with a working database
+			proxy.AddMediaContext("Second", null, "tester", Path.Combine(f.DataFolder, "again"));
+			second = proxy.GetMediaContext("Second");
+			Assert.Equal(Path.Combine(f.DataFolder, "again", "Video"), second.GetMediaDirectory(ItemTypes.Video));
+			Assert.NotEqual(0, Store(second, "again.mp3", 0).ID);
+			proxy.DeleteMediaContext("Second", true);
 		}
 
 		[Fact]
@@ -125,7 +132,7 @@ namespace BraviVia.Tests.MediaServer
 		[Fact]
 		public void FolderImporterImportsInBatchesAndRejectsUnknownFiles()
 		{
-			string dir = Path.GetDirectoryName(f.NewFile("folder.jpg"));
+			string dir = Path.GetDirectoryName(f.NewFile("my_music/folder.jpg"));
 			for (int i = 0; i < 55; i++)
 				File.WriteAllBytes(Path.Combine(dir, "track" + i + ".mp3"), new byte[10]);
 			File.WriteAllText(Path.Combine(dir, "notes.xyz"), "x");
@@ -155,6 +162,20 @@ namespace BraviVia.Tests.MediaServer
 			Assert.Equal(56, detected);
 			Assert.Equal(new object[] { MediaServerResult.UnknownFileType }, rejected.ToArray());
 			Assert.Equal(new object[] { 50u, 5u, 1u }, batches.ToArray());
+			string inFolder = "$StoragePath LIKE '" + MediaDbAdapter.EscapeQueryStringForLike(dir) + "/%'";
+			Assert.Equal(55, Query(f.Context, ItemTypes.Audio, inFolder, null).Count);
+
+			// a second import stores nothing again: each file is rejected as a duplicate
+			int duplicates = 0;
+			importer.DatabaseRejected += delegate(IPMediaCollection items)
+			{
+				foreach (IPMediaItem item in items)
+					if (item.Result == MediaServerResult.DuplicateMedia) duplicates++;
+				return true;
+			};
+			importer.Run();
+			Assert.Equal(56, duplicates);
+			Assert.Equal(55, Query(f.Context, ItemTypes.Audio, inFolder, null).Count);
 		}
 
 		[Fact]
@@ -194,6 +215,15 @@ namespace BraviVia.Tests.MediaServer
 			IPMediaTrack loadedTrack = (IPMediaTrack)loaded[0];
 			Assert.Equal(new[] { b.ID, c.ID }, new[] { ((IPMediaItem)loadedTrack[0]).ID, ((IPMediaItem)loadedTrack[1]).ID });
 			Assert.Equal(Starts(track, s), Starts(loadedTrack, s));
+
+			// changed and saved again, the stored playlist is updated in place
+			int id = playlist.ID;
+			track.RemoveAt(0);
+			track.Add(a);
+			playlist.UpdateDB(false);
+			Assert.Equal(id, playlist.ID);
+			loadedTrack = (IPMediaTrack)Load<IPMediaPlaylist>(ctx, ItemTypes.AudioPlaylist, id)[0];
+			Assert.Equal(new[] { c.ID, a.ID }, new[] { ((IPMediaItem)loadedTrack[0]).ID, ((IPMediaItem)loadedTrack[1]).ID });
 
 			// Removing a media item removes its track items too.
 			Execute(ctx, c, MediaDatabaseAction.Remove, TransactionFlags.Clear);
@@ -309,13 +339,19 @@ namespace BraviVia.Tests.MediaServer
 				backup.MediaContext = ctx;
 				backup.Export(file);
 				while (backup.IsWorking) Thread.Sleep(50);
+
+				// the songs are lost and come back from the backup under new IDs
+				int secondID = second.ID;
+				string secondPath = ((IPPropertiesBase)second).StoragePath;
+				Execute(ctx, first, MediaDatabaseAction.Remove, TransactionFlags.Clear);
+				Execute(ctx, second, MediaDatabaseAction.Remove, TransactionFlags.Clear);
 				backup.Import(file);
 				while (backup.IsWorking) Thread.Sleep(50);
 
-				IPMediaQuery songs = Query(ctx, ItemTypes.Audio, "$StoragePath = '" + ((IPPropertiesBase)second).StoragePath + "'", "$ID DESC");
-				Assert.Equal(2, songs.Count);
+				IPMediaQuery songs = Query(ctx, ItemTypes.Audio, "$StoragePath = '" + secondPath + "'", "$ID DESC");
+				Assert.Equal(1, songs.Count);
 				int newSong = ((IPMediaItem)songs[0]).ID;
-				Assert.NotEqual(second.ID, newSong);
+				Assert.NotEqual(secondID, newSong);
 				IPMediaQuery playlists = Query(ctx, ItemTypes.AudioPlaylist, null, "$ID DESC");
 				IPMediaPlaylist imported = Load<IPMediaPlaylist>(ctx, ItemTypes.AudioPlaylist, ((IPMediaItem)playlists[0]).ID);
 				Assert.NotEqual(playlist.ID, imported.ID);
@@ -388,15 +424,18 @@ namespace BraviVia.Tests.MediaServer
 			Assert.Equal("0000", ctx.GetAccessPIN(ParentalControls.DVD_Adult));
 
 			string file = f.NewFile("tagged.mp3");
-			WriteId3v1(file, "Waterloo", "ABBA", "Waterloo", 13);
+			WriteId3v1(file, "SOS", "ABBA", "Waterloo", 13);
 			IPPropertiesTags item = (IPPropertiesTags)ctx.CreateMediaFromFile(file);
-			Assert.Equal(new[] { "Waterloo", "ABBA", "Waterloo", "Pop" }, new[] { item.Title, item.Artist, item.Album, item.Genre });
+			Assert.Equal(new[] { "SOS", "ABBA", "Waterloo", "Pop" }, new[] { item.Title, item.Artist, item.Album, item.Genre });
 
 			item.Title = "Mamma Mia";
 			item.Genre = "Rock";
 			((IPMediaTag)ctx).WriteToFile((IPMediaItem)item, 0);
 			IPPropertiesTags reread = (IPPropertiesTags)ctx.CreateMediaFromFile(file);
 			Assert.Equal(new[] { "Mamma Mia", "Rock" }, new[] { reread.Title, reread.Genre });
+			string bytes = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(file));
+			Assert.DoesNotContain("SOS", bytes);
+			Assert.DoesNotContain("S\0O\0S", bytes);
 		}
 
 		[Fact]

@@ -74,7 +74,7 @@ namespace MediaServerStandIn
 						action = MediaDatabaseAction.Update;
 					else if (action == MediaDatabaseAction.Update && addOrUpdate && item.ID == 0)
 						action = MediaDatabaseAction.Add;
-					else if (action == MediaDatabaseAction.Add && m_Adapter.ContainsStorage(item, false))
+					else if (action == MediaDatabaseAction.Add && !addOrUpdate && m_Adapter.ContainsStorage(item, false))
 						throw new MediaServerException(MediaServerResult.DuplicateMedia, ((IPPropertiesBase)item).StoragePath);
 
 					if (action == MediaDatabaseAction.Add)

@@ -182,7 +182,7 @@ namespace BraviVia.Translation
 			if (cultureInfo==null)
 				return false;
 
-			return _LoadResource(BasePath, m_resourceName, cultureInfo, true);
+			return ChangeLanguage(cultureInfo);
 		}
 
 		public Exception GetLastError()
@@ -208,7 +208,7 @@ namespace BraviVia.Translation
 
 			CultureInfo cultureInfo=aResource.Culture;
 
-			if (cultureInfo==null || cultureInfo==CultureInfo.InvariantCulture)
+			if (cultureInfo==null || cultureInfo.LCID==CultureInfo.InvariantCulture.LCID)
 			{
 				return;
 			}

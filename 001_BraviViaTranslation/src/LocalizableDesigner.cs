@@ -13,7 +13,7 @@ namespace BraviVia.Translation
 	{
 		private IComponentChangeService changeService;
 		private StringTable stringTable;
-		static string resourceFilename;
+		private string resourceFilename;
 
 		[DesignOnly(true)]
 		public string ResourceFilename 
@@ -74,7 +74,7 @@ namespace BraviVia.Translation
 
 			properties[resourceFilenameProp.Name]=resourceFilenameProp;
 			
-			base.PostFilterProperties(properties);
+			base.PreFilterProperties(properties);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -124,6 +124,14 @@ namespace BraviVia.Translation
 						GetStringAttributes(aReader);
 
 						currentValue=aReader.Value;
+
+						// An empty element has no end tag, so its empty string is stored here.
+						if (aReader.IsEmptyElement)
+						{
+							AddString();
+							currentId=null;
+							currentValue=null;
+						}
 					}
 
 					break;
@@ -131,8 +139,7 @@ namespace BraviVia.Translation
 				case XmlNodeType.EndElement:
 					elementName=aReader.Name.ToLower();
 
-					// A string is stored only at its end tag and only when it had an id; an empty
-					// element keeps a null value.
+					// A string with content is stored at its end tag, and only when it had an id.
 					if (elementName==Consts.STRING_ELEMENT) 
 					{
 						if (currentId!=null)

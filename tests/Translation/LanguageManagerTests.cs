@@ -36,6 +36,7 @@ namespace BraviVia.Tests.Translation
 				Assert.Null(lm.GetString("bye"));
 				Assert.True(lm.Reload());
 				Assert.Equal("Hallo", lm.GetString("hello"));
+				Assert.Equal("Zusatz", lm.GetString("extra"));
 
 				lm.Clear();
 				Assert.Null(lm.GetString("hello"));

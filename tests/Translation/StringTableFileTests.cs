@@ -34,6 +34,11 @@ namespace BraviVia.Tests.Translation
 				Assert.Equal("Zwei & drei", read.GetString("b"));
 				Assert.Equal("Eins", read.GetString("a"));
 				Assert.Equal("", read.GetString("e"));
+
+				System.IO.File.WriteAllText(dir.File("s_en.xml"), "<stringtable language=\"en\"><string id=\"e\"/><string id=\"a\">A</string></stringtable>");
+				read = Read(dir.File("s_en.xml"));
+				Assert.Equal("", read.GetString("e"));
+				Assert.Equal("A", read.GetString("a"));
 			}
 		}
 
@@ -78,6 +83,13 @@ namespace BraviVia.Tests.Translation
 					LocalizableDesigner designer = (LocalizableDesigner)host.GetDesigner(localizable);
 					designer.ResourceFilename = file;
 
+					// a second form with a resource file of its own
+					string otherFile = dir.Table("Other_en.xml", "language=\"en\"", "x.Text", "X");
+					DesignSurface otherSurface = new DesignSurface();
+					IDesignerHost otherHost = (IDesignerHost)otherSurface.GetService(typeof(IDesignerHost));
+					otherHost.CreateComponent(typeof(Form), "form");
+					((LocalizableDesigner)otherHost.GetDesigner(otherHost.CreateComponent(typeof(LocalizableComponent), "localizer"))).ResourceFilename = otherFile;
+
 					Button button = (Button)host.CreateComponent(typeof(Button), "button1");
 					TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Press");
 					Assert.Equal("Press", Read(file).GetString("button1.Text"));
@@ -87,6 +99,8 @@ namespace BraviVia.Tests.Translation
 					Assert.Equal("Press", table.GetString("okButton.Text"));
 					Assert.Null(table.GetString("button1.Text"));
 					Assert.Equal("Other", table.GetString("other.Text"));
+					Assert.Null(Read(otherFile).GetString("okButton.Text"));
+					otherSurface.Dispose();
 				}
 			}
 		}

@@ -284,7 +284,7 @@ namespace BraviVia.MediaServer
                         else if(inf.PropertyType == typeof(long))
                             dbType = "BIGINT";
                         else if(inf.PropertyType == typeof(double))
-                            dbType = "REAL";
+                            dbType = "FLOAT";
 
                         SqlString.AppendFormat("{0} {1} NOT NULL DEFAULT 0, ", fields[0].ColumnName, dbType);
                     }
@@ -328,6 +328,11 @@ namespace BraviVia.MediaServer
                 // If the attribute array is greater than zero, this field does need to be represented within the database
                 if(fields.Length > 0 && ExistingFields.Contains(fields[0].ColumnName) == false)
                 {
+                    // As in the create statement, a string that is neither key nor data field
+                    // has no column, so it asks for no ALTER.
+                    if(inf.PropertyType == typeof(string) && !(fields[0] is DataFieldAttribute) && !(fields[0] is KeyFieldAttribute))
+                        continue;
+
                     // Existing column names are matched by exact, case-sensitive string
                     // comparison, so a column whose name differs only in case counts as missing.
                     bAlter = true;
@@ -382,7 +387,7 @@ namespace BraviVia.MediaServer
                         else if(inf.PropertyType == typeof(long))
                             dbType = "BIGINT";
                         else if(inf.PropertyType == typeof(double))
-                            dbType = "REAL";
+                            dbType = "FLOAT";
 
                         SqlString.AppendFormat("{0} {1} NOT NULL DEFAULT 0, ", fields[0].ColumnName, dbType);
                     }

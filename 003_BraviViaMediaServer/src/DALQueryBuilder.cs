@@ -10,7 +10,7 @@ struct QueryItem
     public string GetSafeValue()
     {
         if (this.value != null)
-            return value.ToString();
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         else
             return "";    
     }
@@ -80,7 +80,8 @@ public class DALQueryBuilder
 
             foreach (QueryItem item in this.fields)
             {
-                type = item.value.GetType();
+                // A null value is written as an empty string, through the null-safe helpers.
+                type = item.value != null ? item.value.GetType() : typeof(string);
 
                 // append the field name 
                 fieldNames.Append("["); 
@@ -142,7 +143,7 @@ public class DALQueryBuilder
 
             foreach (QueryItem item in this.fields)
             {
-                type = item.value.GetType();
+                type = item.value != null ? item.value.GetType() : typeof(string);
 
                 q.Append("[");
                 q.Append(item.name);

@@ -39,7 +39,8 @@ namespace BraviVia.MediaServer {
 
 		[OneWay()]
 		public void WorkflowStateChanged(WorkflowStates newState) {
-			m_Subscribers(newState);
+			if (m_Subscribers != null)
+				m_Subscribers(newState);
 		}
 
 		public override object InitializeLifetimeService() {
@@ -83,7 +84,8 @@ namespace BraviVia.MediaServer {
 
 		[OneWay()]
 		public void SettingsChanged(Object sender) {
-			m_Subscribers(sender);
+			if (m_Subscribers != null)
+				m_Subscribers(sender);
 		}
 
 		public override object InitializeLifetimeService() {

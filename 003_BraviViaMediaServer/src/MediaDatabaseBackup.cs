@@ -372,23 +372,25 @@ namespace BraviVia.MediaServer
 
 		/// <summary>
 		/// Stores coll in one transaction, then reads back the assigned IDs. TrackItem and
-		/// MediaLink IDs are collected for link repair; for other types any ID that differs from
-		/// the exported one is recorded. Both lists are cleared afterward for the next batch.
+		/// MediaLink IDs are collected for link repair; for other types each stored item whose ID
+		/// differs from the exported one is recorded. Both lists are cleared afterward for the next
+		/// batch.
 		/// </summary>
 		private void UpdateDB(ItemTypes type, ref IPMediaCollection coll, ref ArrayList itemIDs, ref ArrayList changedIDs, ref ArrayList trackItemIDs, ref ArrayList mediaLinkIDs)
 		{
 			IPMediaTransaction trans;
 	
-			// A failed transaction is swallowed; the ID comparison below then runs against
-			// whatever IDs the items hold.
+			// A failed transaction is traced; an item that was not stored keeps ID 0, and its
+			// references keep the exported ID.
 			try
 			{
 				trans = (IPMediaTransaction)m_Context.CreateItem(ItemTypes.Transaction);
 				trans.AddMediaCollection(coll, TransactionFlags.Clear);
 				m_Context.GetDatabase().ExecuteTransaction(trans, ExecuteTransactionFlags.Clear);
 			}
-			catch (Exception)
+			catch (Exception exc)
 			{
+				BraviVia.QUASL.PTrace.DERR(exc.ToString());
 			}
 
 			IPMediaItem item;
@@ -419,7 +421,7 @@ namespace BraviVia.MediaServer
 					// itemIDs[i] matches coll[i] because both were appended together in
 					// __ImportThread.
 					oldID = (int)itemIDs[i];
-					if (oldID != item.ID)
+					if (item.ID != 0 && oldID != item.ID)
 					{
 						changedIDs.Add(new __ChangedID(type, oldID, item.ID));
 					}
@@ -433,11 +435,14 @@ namespace BraviVia.MediaServer
 		/// <summary>
 		/// For each changed ID, rewrites the track items and media links imported in this run that
 		/// still refer to the old ID. Example: Audio 12 stored as 40 updates TrackItems with
-		/// MediaItemType Audio and MediaItemID 12 to 40.
+		/// MediaItemType Audio and MediaItemID 12 to 40. Each field of a row is rewritten once, so
+		/// a row set to 40 is not changed again by a later change of ID 40.
 		/// </summary>
 		private void __ResolveLinks(ArrayList changedIDs, ArrayList trackItemIDs, ArrayList mediaLinkIDs)
 		{
 			DALEngine engine = (DALEngine)m_Context.DbAdapter;
+			ArrayList mediaItemRows = new ArrayList(trackItemIDs), playlistRows = new ArrayList(trackItemIDs);
+			ArrayList srcRows = new ArrayList(mediaLinkIDs), dstRows = new ArrayList(mediaLinkIDs);
 
 			IPMediaQuery query;
 
@@ -462,8 +467,9 @@ namespace BraviVia.MediaServer
 					
 					// Only rows created by this import are changed, so existing rows that happen
 					// to use the same old ID stay untouched.
-					if (trackItemIDs.Contains(tItem.ID))
+					if (mediaItemRows.Contains(tItem.ID))
 					{
+						mediaItemRows.Remove(tItem.ID);
 						tItem.MediaItemID = ci.newID;
 						engine.UpdateObject(tItem);
 					}
@@ -480,8 +486,9 @@ namespace BraviVia.MediaServer
 				{
 					tItem = (MediaTrackItem)query[i];
 					
-					if (trackItemIDs.Contains(tItem.ID))
+					if (playlistRows.Contains(tItem.ID))
 					{
+						playlistRows.Remove(tItem.ID);
 						tItem.PlaylistID = ci.newID;
 						engine.UpdateObject(tItem);
 					}
@@ -502,8 +509,9 @@ namespace BraviVia.MediaServer
 				{
 					mLink = (MediaLink)query[i];
 					
-					if (mediaLinkIDs.Contains(mLink.ID))
+					if (srcRows.Contains(mLink.ID))
 					{
+						srcRows.Remove(mLink.ID);
 						mLink.SrcID = ci.newID;
 						engine.UpdateObject(mLink);
 					}
@@ -520,8 +528,9 @@ namespace BraviVia.MediaServer
 				{
 					mLink = (MediaLink)query[i];
 
-					if (mediaLinkIDs.Contains(mLink.ID))
+					if (dstRows.Contains(mLink.ID))
 					{
+						dstRows.Remove(mLink.ID);
 						mLink.DstID = ci.newID;
 						engine.UpdateObject(mLink);
 					}

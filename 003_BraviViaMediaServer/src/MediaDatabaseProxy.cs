@@ -36,12 +36,20 @@ namespace BraviVia.MediaServer
 		public void HasChanged(IList Items)
 		{
 			// Sinks are called while the lock is held, so a sink that calls Advise or Unadvise
-			// from another thread blocks until every sink has been notified.
+			// from another thread blocks until every sink has been notified. A sink that fails,
+			// such as a client that went away, is dropped and the others are still notified.
 			lock (m_ClientSinks)
 			{
-				foreach (IPMediaDatabaseSink sink in m_ClientSinks)
+				foreach (IPMediaDatabaseSink sink in m_ClientSinks.ToArray())
 				{
-					sink.HasChanged(Items);
+					try
+					{
+						sink.HasChanged(Items);
+					}
+					catch (Exception)
+					{
+						Unadvise(sink);
+					}
 				}
 			}
 		}

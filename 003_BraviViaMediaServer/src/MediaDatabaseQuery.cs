@@ -276,7 +276,7 @@ namespace BraviVia.MediaServer
 		[System.ComponentModel.Browsable(false)]
         public bool AllowRemove
         {
-            get { return true; }
+            get { return false; }
         }
 
 		[System.ComponentModel.Browsable(false)]
@@ -527,6 +527,8 @@ namespace BraviVia.MediaServer
 					throw new MediaServerException(MediaServerResult.ParameterError);
 
 				m_PageSize = value; 
+				// cached pages are numbered by the old size
+				ClearCache();
 			}
 		}
 

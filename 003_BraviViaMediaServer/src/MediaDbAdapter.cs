@@ -56,7 +56,7 @@ namespace BraviVia.MediaServer
 			{
 				try
 				{
-					BraviVia.QUASL.PTrace.D2("Connect to " + ConnectionString);
+					BraviVia.QUASL.PTrace.D2("Connect to " + dbName + " on " + dbPath);
 					IDbConnection conn = Connection;
 					
 					// that's ok
@@ -218,6 +218,10 @@ namespace BraviVia.MediaServer
 			{
 				throw new MediaServerException (MediaServerResult.DBCreateFailed, e.ToString());
 			}
+			finally
+			{
+				dConn.Close();
+			}
 		}
 
 		public static bool Delete(string server, string database, string dbUserPass)
@@ -264,6 +268,7 @@ namespace BraviVia.MediaServer
 			string newText = Text.Replace ("'", "''");
 			newText = newText.Replace ("[", "[[]");
 			newText = newText.Replace ("_", "[_]");
+			newText = newText.Replace ("%", "[%]");
 			return newText;
 		}
 		
@@ -278,6 +283,7 @@ namespace BraviVia.MediaServer
 			string newText = Text.Replace ("''", "'");
 			newText = newText.Replace ("[[]", "[");
 			newText = newText.Replace ("[_]", "_");
+			newText = newText.Replace ("[%]", "%");
 			return newText;
 		}
 		
@@ -350,7 +356,7 @@ namespace BraviVia.MediaServer
 				queries.Add("SmartPlaylistQuery.MostPlayed", 
 					string.Format("($ID IN (SELECT TOP 40 $ID FROM ${0} WHERE $PlayCount > 0 ORDER BY $PlayCount DESC, $MediaRating DESC))", itemTypeStr));
 				queries.Add("SmartPlaylistQuery.LeastPlayed", 
-					string.Format("($ID IN (SELECT TOP 40 $ID FROM ${0} WHERE $PlayCount > 0 ORDER BY $PlayCount DESC, $MediaRating ASC))", itemTypeStr));
+					string.Format("($ID IN (SELECT TOP 40 $ID FROM ${0} WHERE $PlayCount > 0 ORDER BY $PlayCount ASC, $MediaRating ASC))", itemTypeStr));
 				queries.Add("SmartPlaylistQuery.NotYetPlayed", 
 					string.Format("($IPPropertiesPrivate.PlayCount = 0)"));
 				
@@ -388,6 +394,7 @@ namespace BraviVia.MediaServer
 				catch (Exception e)
 				{
 					PTrace.DERR (e.ToString());
+					throw;
 				}
 			}
 		}
@@ -446,9 +453,8 @@ namespace BraviVia.MediaServer
 				catch (Exception e)
 				{
 					PTrace.DERR (e.ToString());
+					throw;
 				}
-
-				return false;
 			}
 		}
 		
@@ -475,6 +481,7 @@ namespace BraviVia.MediaServer
 				catch (Exception e)
 				{
 					PTrace.DERR (e.ToString());
+					throw;
 				}
 
 				return false;
@@ -1145,6 +1152,7 @@ namespace BraviVia.MediaServer
 			catch (Exception e)
 			{
 				PTrace.DERR(e.ToString() + "\nSource: \n\n" + source);
+				throw;
 			}
 			return assy;
 		}

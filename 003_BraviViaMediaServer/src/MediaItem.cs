@@ -272,8 +272,8 @@ namespace BraviVia.MediaServer
 			}
 			catch (Exception exc)
 			{
-				// exceptions should not scape to here
 				PTrace.DERR(exc.ToString());
+				throw;
 			}
 		}
 
@@ -333,7 +333,7 @@ namespace BraviVia.MediaServer
 			Type type = this.GetType();
 			PropertyInfo info = type.GetProperty(__ResolvePropertyName(name));
 
-			if (info == null)
+			if (info == null || val == null)
 			{
 				return false;
 			}
@@ -410,7 +410,7 @@ namespace BraviVia.MediaServer
 			// Steps cyclically through the declared enum values, wrapping at either end.
 			System.Collections.IList arr = Enum.GetValues(type);
 			int index = arr.IndexOf(enumVal);
-			if (index == 0)
+			if (index <= 0)
 			{
 				index = arr.Count - 1;
 			}

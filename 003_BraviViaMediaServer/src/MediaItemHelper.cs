@@ -126,6 +126,8 @@ namespace BraviVia.MediaServer
       MatchCollection matches = Regex.Matches(pattern, "<[a-zA-Z.]+>", RegexOptions.None);
       char[] trimChars = { '<', '>' };
       char[] replaceChars = { '\\', '/', ':', '*', '?', '\"', '<', '>', '|' };
+      // Whether the pattern itself ends in an extension; a value put in below may hold a dot.
+      bool hasExtension = Path.HasExtension(Regex.Replace(pattern, "<[a-zA-Z.]+>", "x"));
 
       for (int i = 0; i < matches.Count; i++)
       {
@@ -146,7 +148,7 @@ namespace BraviVia.MediaServer
       }
 
       // append the file name if its missing in the pattern
-      if (!Path.HasExtension(pattern))
+      if (!hasExtension)
       {
         // The extension is taken from the item's current storage path.
         pattern += Path.GetExtension(prop.StoragePath);

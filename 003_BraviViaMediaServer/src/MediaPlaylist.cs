@@ -125,7 +125,7 @@ namespace BraviVia.MediaServer
     public override void UpdateDB(bool bSyncFiles)
     {
       // Saves the playlist through a transaction, and its tracks are saved by the OnItem
-      // callbacks. Errors are only traced and never thrown.
+      // callbacks. Errors are traced and passed on.
       if (MediaContext == null)
       {
         throw new MediaServerException(MediaServerResult.NotConnected);
@@ -136,8 +136,9 @@ namespace BraviVia.MediaServer
         throw new MediaServerException(MediaServerResult.IsReadOnly);
       }
 
-      // Set before saving so that a later access does not reload over the items in memory.
-      m_UpdatedFromDB = true;
+      // A stored playlist loads its tracks before saving, so none are lost and a later access
+      // does not reload over the items in memory.
+      __UpdateFromDB();
 
       try
       {
@@ -150,6 +151,7 @@ namespace BraviVia.MediaServer
       catch (Exception e)
       {
         PTrace.DERR(e.ToString());
+        throw;
       }
     }
 
@@ -170,7 +172,7 @@ namespace BraviVia.MediaServer
       }
 
       // Removing track items can raise this handler again, and the static flag stops that
-      // recursion. The flag is not reset if an exception is thrown.
+      // recursion. The flag is reset even if an exception is thrown.
       if (InsideOnDbItemRemoving == true)
       {
         return;
@@ -178,19 +180,24 @@ namespace BraviVia.MediaServer
 
       InsideOnDbItemRemoving = true; // prevent recursion
 
-      IPMediaQuery query = (IPMediaQuery)context.CreateItem(ItemTypes.MediaQuery);
-      query.QueryItemType = ItemTypes.TrackItem;
-      query.Condition = String.Format("(MediaItemID = {0}) AND (MediaItemType = {1})", item.ID, item.ItemType.ToString("D"));
-      query.Execute();
-
-      if (query.Count > 0)
+      try
       {
-        IPMediaTransaction trans = (IPMediaTransaction)context.CreateItem(ItemTypes.Transaction);
-        trans.RemoveMediaCollection(query, TransactionFlags.Clear);
-        context.GetDatabase().ExecuteTransaction(trans, ExecuteTransactionFlags.Clear);
-      }
+        IPMediaQuery query = (IPMediaQuery)context.CreateItem(ItemTypes.MediaQuery);
+        query.QueryItemType = ItemTypes.TrackItem;
+        query.Condition = String.Format("(MediaItemID = {0}) AND (MediaItemType = {1})", item.ID, item.ItemType.ToString("D"));
+        query.Execute();
 
-      InsideOnDbItemRemoving = false; // prevent recursion
+        if (query.Count > 0)
+        {
+          IPMediaTransaction trans = (IPMediaTransaction)context.CreateItem(ItemTypes.Transaction);
+          trans.RemoveMediaCollection(query, TransactionFlags.Clear);
+          context.GetDatabase().ExecuteTransaction(trans, ExecuteTransactionFlags.Clear);
+        }
+      }
+      finally
+      {
+        InsideOnDbItemRemoving = false; // prevent recursion
+      }
     }
 
     //-----------------------------------------------------------------
@@ -372,7 +379,10 @@ namespace BraviVia.MediaServer
         __UpdateFromDB();
       }
       int index = this.IndexOf(value);
-      __RemoveAt(index);
+      if (index >= 0)
+      {
+        __RemoveAt(index);
+      }
     }
 
     //-----------------------------------------------------------------
@@ -616,9 +626,9 @@ namespace BraviVia.MediaServer
       IPMediaQuery query = (IPMediaQuery)MediaContext.CreateItem(ItemTypes.MediaQuery);
       query.QueryItemType = ItemTypes.TrackItem;
       query.Condition = String.Format("(PlaylistID = {0}) AND (PlaylistType = {1})", ID, ItemType.ToString("D"));
-      // Items are sorted by start time inside each track. Tracks are found by each item's
-      // TrackIndex.
-      query.Sorting = "TrackTimeStart ASC";
+      // Items come track by track, sorted by start time inside each track. Tracks are found by
+      // each item's TrackIndex.
+      query.Sorting = "TrackIndex ASC, TrackTimeStart ASC";
 
       query.Execute();
 

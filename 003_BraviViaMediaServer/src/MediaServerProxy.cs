@@ -124,6 +124,7 @@ namespace BraviVia.MediaServer
 							Uri uri = new Uri(remoteArray[i].ObjectUrl);
 							InternalConnect(uri);
 
+							GenuineGlobalEventProvider.GenuineChannelsGlobalEvent += new GenuineChannelsGlobalEventHandler(GenuineChannelsEventHandler);
 							return;
 						}
 					}

@@ -233,6 +233,7 @@ namespace BraviVia.MediaServer
 
 			// create a track item using the IPMediaItem given
 			item = new MediaTrackItem(mediaitem);
+			item.DbAdapter = DbAdapter;
 			item.PlaylistID = PlaylistID;
 			item.PlaylistType = PlaylistType;
 			item.TrackIndex = TrackIndex;
@@ -295,6 +296,7 @@ namespace BraviVia.MediaServer
 
 			// create a track item using the IPMediaItem given
 			MediaTrackItem newItem = new MediaTrackItem(mediaitem);
+			newItem.DbAdapter = DbAdapter;
 			newItem.PlaylistID = PlaylistID;
 			newItem.PlaylistType = PlaylistType;
 			newItem.TrackIndex = TrackIndex;
@@ -525,7 +527,7 @@ namespace BraviVia.MediaServer
 				// shift stops at ulong.MaxValue.
 				while (ceil < bound && ceil != ulong.MaxValue)
 				{
-					n = (n << 15) | 0x00007fff; // shift 15 bits for another Next()
+					n = (n << 15) | (ulong)(rnd.Next() & 0x00007fff); // shift 15 bits for another Next()
 					ceil = (ceil << 15) | 0x00007fff; // expand our bound the same amount
 				}
 

@@ -117,22 +117,24 @@ namespace BraviVia.MediaServer
 
 		/// <summary>
 		/// The MediaServer DBPath value comes first. Otherwise the default database file under the
-		/// install's Main path is used, or null if neither exists. CreateSubKey creates missing
-		/// keys, so the check needs write access to the registry.
+		/// install's Main path is used, or null if neither exists. The keys are opened read-only and
+		/// closed again.
 		/// </summary>
 		public static string GetDatabaseLocation()
 		{
-			RegistryKey Key = Registry.LocalMachine.CreateSubKey(@"Software\Pinnacle Systems\ShowCenter\MediaServer");
+			RegistryKey Key = Registry.LocalMachine.OpenSubKey(@"Software\Pinnacle Systems\ShowCenter\MediaServer");
 			if (Key != null)
 			{
 				object Value = Key.GetValue("DBPath");
+				Key.Close();
 				if (Value != null)
 					return(string)Value;
 			}
-			Key = Registry.LocalMachine.CreateSubKey(@"Software\Pinnacle Systems\ShowCenter\Install");
+			Key = Registry.LocalMachine.OpenSubKey(@"Software\Pinnacle Systems\ShowCenter\Install");
 			if (Key != null)
 			{
 				object Value = Key.GetValue("Main path");
+				Key.Close();
 				if (Value != null)
 				{
 					string Str = (string)Value;
@@ -167,8 +169,8 @@ namespace BraviVia.MediaServer
 			}
 			catch(Exception)
 			{
-				// Every open failure is reported as NotConnected. Thrown on the conversion thread,
-				// it is not caught here, and IsRunning stays true.
+				// Every open failure is reported as NotConnected. On the conversion thread ConvertAll
+				// traces it and ends the run.
 				throw new MediaServerException(MediaServerResult.NotConnected);
 			}
 		}
@@ -188,21 +190,30 @@ namespace BraviVia.MediaServer
 			// from an earlier run.
 			m_AudioPLHash = null;
 
-			Connect();
+			try
+			{
+				Connect();
 
-			// Order matters. Audio must run before image so image playlists can find audio
-			// playlist IDs.
-			if (m_bConvertAudio)
-				Convert(ItemTypes.Audio);
-			if (m_bConvertVideo)
-				Convert(ItemTypes.Video);
-			if (m_bConvertImage)
-				Convert(ItemTypes.Image);
+				// Order matters. Audio must run before image so image playlists can find audio
+				// playlist IDs.
+				if (m_bConvertAudio)
+					Convert(ItemTypes.Audio);
+				if (m_bConvertVideo)
+					Convert(ItemTypes.Video);
+				if (m_bConvertImage)
+					Convert(ItemTypes.Image);
+			}
+			catch (Exception e)
+			{
+				PTrace.DERR(e.ToString());
+			}
+			finally
+			{
+				Disconnect();
 
-			Disconnect();
-
-			m_bIsRunning = false;
-			m_Events     = null;
+				m_bIsRunning = false;
+				m_Events     = null;
+			}
 		}
 
 		/// <summary>
@@ -669,7 +680,7 @@ namespace BraviVia.MediaServer
 
 					Value = row["AspectRatio"];
 					if (Value != null && Value.GetType() != typeof(DBNull))
-						Video.vAspectRatio = (uint)(int)Value;
+						Video.vAspectRatio = (double)Value;
 					Value = row["DisplayMode"];
 					if (Value != null && Value.GetType() != typeof(DBNull))
 						Video.vDisplayMode = (DisplayModes)(int)Value;
@@ -690,9 +701,7 @@ namespace BraviVia.MediaServer
 					if (Value != null && Value.GetType() != typeof(DBNull))
 						Tags.CreationDate = (DateTime)Value;
 
-                    // Genre can still be null here when the row had none and the file gave none.
-                    // The exception then goes to the outer catch, which returns the item with the
-                    // fields set so far.
+                    // Genre is never null here: it starts empty and its setter refuses null.
                     if (Tags.Genre.ToLower() == "tv")
                     {
                         Tags.SourceType = SourceTypes.TV;
@@ -723,7 +732,7 @@ namespace BraviVia.MediaServer
 						Image.iRotation = (double)Value;
 					Value = row["AspectRatio"];
 					if (Value != null && Value.GetType() != typeof(DBNull))
-						Image.iAspectRatio = (uint)(int)Value;
+						Image.iAspectRatio = (double)Value;
 					Value = row["DisplayMode"];
 					if (Value != null && Value.GetType() != typeof(DBNull))
 						Image.iDisplayMode = (DisplayModes)(int)Value;

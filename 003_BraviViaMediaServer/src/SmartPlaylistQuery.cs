@@ -82,9 +82,8 @@ namespace BraviVia.MediaServer
 
 		#region IPMediaItem methods
 		/// <summary>
-		/// Saves this query through a one-item AddOrUpdate transaction. Failures after the context
-		/// check are only traced, never rethrown, so callers cannot tell a failed save from a
-		/// successful one.
+		/// Saves this query through a one-item AddOrUpdate transaction. Failures are traced and
+		/// passed on to the caller.
 		/// </summary>
 		public override void UpdateDB(bool bSyncFiles)
 		{
@@ -101,6 +100,7 @@ namespace BraviVia.MediaServer
 			catch(Exception e)
 			{
 				PTrace.DERR(e.ToString());
+				throw;
 			}
 		}
 		#endregion

@@ -228,6 +228,27 @@ namespace BraviVia.Tests.MediaServer
 			// Removing a media item removes its track items too.
 			Execute(ctx, c, MediaDatabaseAction.Remove, TransactionFlags.Clear);
 			Assert.Equal(1, ((IPMediaTrack)Load<IPMediaPlaylist>(ctx, ItemTypes.AudioPlaylist, playlist.ID)[0]).Count);
+
+			// a playlist from a query, renamed and saved before its tracks were read, keeps them
+			IPMediaPlaylist queried = (IPMediaPlaylist)Query(ctx, ItemTypes.AudioPlaylist, "$ID = " + id, null)[0];
+			queried.DisplayName = "Renamed";
+			queried.UpdateDB(false);
+			Assert.Equal(1, ((IPMediaTrack)queried[0]).Count);
+
+			// an image playlist whose audio track item was stored before its image track item
+			IPMediaItem p1 = Store(ctx, "p1.jpg", 0), p2 = Store(ctx, "p2.jpg", 0);
+			IPMediaPlaylist show = MediaPlaylist.CreateForType(ctx, ItemTypes.Image);
+			IPMediaTrack pictures = MediaTrack.CreateForType(ctx, ItemTypes.Image), music = MediaTrack.CreateForType(ctx, ItemTypes.Audio);
+			show.Add(pictures);
+			show.Add(music);
+			pictures.Add(p1);
+			music.Add(a);
+			show.UpdateDB(false);
+			pictures.Add(p2);
+			pictures.RemoveAt(0);
+			show.UpdateDB(false);
+			IPMediaPlaylist shown = Load<IPMediaPlaylist>(ctx, ItemTypes.ImagePlaylist, show.ID);
+			Assert.Equal(new[] { p2.ID, a.ID }, new[] { ((IPMediaItem)((IPMediaTrack)shown[0])[0]).ID, ((IPMediaItem)((IPMediaTrack)shown[1])[0]).ID });
 		}
 
 		static long[] Starts(IPMediaTrack track, long unit)
@@ -283,11 +304,19 @@ namespace BraviVia.Tests.MediaServer
 			public void HasChanged(IList items) { lock (Items) Items.AddRange(items); }
 		}
 
+		class GoneSink : MarshalByRefObject, IPMediaDatabaseSink
+		{
+			public int Calls;
+			public void HasChanged(IList items) { Calls++; throw new InvalidOperationException("gone"); }
+		}
+
 		[Fact]
 		public void ChangeNoticesReachSinksItemsAndQueries()
 		{
 			IPMediaContext ctx = f.Context;
 			IPMediaDatabase db = ctx.GetDatabase();
+			GoneSink gone = new GoneSink();
+			db.Advise(gone);
 			Sink sink = new Sink();
 			db.Advise(sink);
 			IPMediaItem song = Store(ctx, "notice.mp3", 0);
@@ -314,6 +343,7 @@ namespace BraviVia.Tests.MediaServer
 			db.Unadvise(sink);
 			Store(ctx, "unseen.mp3", 0);
 			Assert.Equal(2, sink.Items.Count);
+			Assert.Equal(1, gone.Calls);
 		}
 
 		[Fact]
@@ -332,6 +362,7 @@ namespace BraviVia.Tests.MediaServer
 				IPMediaTrack track = MediaTrack.CreateForType(ctx, ItemTypes.Audio);
 				playlist.Add(track);
 				track.Add(second);
+				track.Add(first);
 				playlist.UpdateDB(false);
 
 				string file = Path.Combine(f.DataFolder, "backup.xml");
@@ -340,9 +371,16 @@ namespace BraviVia.Tests.MediaServer
 				backup.Export(file);
 				while (backup.IsWorking) Thread.Sleep(50);
 
+				// restored into the same database, the stored songs are kept and the new playlist
+				// refers to them
+				backup.Import(file);
+				while (backup.IsWorking) Thread.Sleep(50);
+				IPMediaTrack restored = (IPMediaTrack)Load<IPMediaPlaylist>(ctx, ItemTypes.AudioPlaylist, ((IPMediaItem)Query(ctx, ItemTypes.AudioPlaylist, null, "$ID DESC")[0]).ID)[0];
+				Assert.Equal(new[] { second.ID, first.ID }, new[] { ((IPMediaItem)restored[0]).ID, ((IPMediaItem)restored[1]).ID });
+
 				// the songs are lost and come back from the backup under new IDs
 				int secondID = second.ID;
-				string secondPath = ((IPPropertiesBase)second).StoragePath;
+				string secondPath = ((IPPropertiesBase)second).StoragePath, firstPath = ((IPPropertiesBase)first).StoragePath;
 				Execute(ctx, first, MediaDatabaseAction.Remove, TransactionFlags.Clear);
 				Execute(ctx, second, MediaDatabaseAction.Remove, TransactionFlags.Clear);
 				backup.Import(file);
@@ -357,13 +395,25 @@ namespace BraviVia.Tests.MediaServer
 				Assert.NotEqual(playlist.ID, imported.ID);
 				Assert.Equal(newSong, ((IPMediaItem)((IPMediaTrack)imported[0])[0]).ID);
 				IPMediaQuery links = Query(ctx, ItemTypes.MediaLink, null, "$ID DESC");
-				Assert.Equal(2, links.Count);
+				Assert.Equal(3, links.Count);
 				Assert.Equal(newSong, ((MediaLink)links[0]).SrcID);
 				Assert.NotEqual(keyword.ID, ((MediaLink)links[0]).DstID);
+
+				// into a database whose own song holds the first new ID, each reference changes once
+				f.Proxy.AddMediaContext("Backup2", null, "tester", Path.Combine(f.DataFolder, "backup2"));
+				IPMediaContext other = f.Proxy.GetMediaContext("Backup2");
+				Store(other, "own.mp3", 0);
+				backup.MediaContext = other;
+				backup.Import(file);
+				while (backup.IsWorking) Thread.Sleep(50);
+				IPMediaTrack otherTrack = (IPMediaTrack)Load<IPMediaPlaylist>(other, ItemTypes.AudioPlaylist, ((IPMediaItem)Query(other, ItemTypes.AudioPlaylist, null, "$ID DESC")[0]).ID)[0];
+				Assert.Equal(((IPMediaItem)Query(other, ItemTypes.Audio, "$StoragePath = '" + firstPath + "'", null)[0]).ID, ((IPMediaItem)otherTrack[1]).ID);
 			}
 			finally
 			{
 				f.Proxy.DeleteMediaContext("Backup", true);
+				if (Array.IndexOf(f.Proxy.GetMediaContextNames(), "Backup2") >= 0)
+					f.Proxy.DeleteMediaContext("Backup2", true);
 			}
 		}
 
@@ -465,14 +515,25 @@ namespace BraviVia.Tests.MediaServer
 				"</application></system.runtime.remoting></configuration>");
 			proxy.Disconnect();
 			Assert.False(proxy.IsConnected);
+			bool shutdown = false, stopped = false;
+			MediaServerShutdown onShutdown = delegate { shutdown = true; };
 			try
 			{
 				proxy.Connect(config);
 				Assert.True(proxy.IsConnected);
 				Assert.Contains(ContextNames.DefaultContext, proxy.GetMediaContextNames());
+
+				// the shutdown of the server is reported on this connection too
+				proxy.MediaServerShutdownEvent += onShutdown;
+				f.Stop();
+				stopped = true;
+				Assert.ThrowsAny<Exception>(() => proxy.GetMediaContextNames());
+				Assert.True(shutdown);
 			}
 			finally
 			{
+				proxy.MediaServerShutdownEvent -= onShutdown;
+				if (stopped) f.Start();
 				proxy.Disconnect();
 				ChannelServices.UnregisterChannel(ChannelServices.GetChannel("gtcp"));
 				proxy.Connect();
@@ -484,6 +545,7 @@ namespace BraviVia.Tests.MediaServer
 		{
 			IPMediaServerProxy proxy = f.Proxy;
 			IPMediaContext before = proxy.GetMediaContext(ContextNames.DefaultContext);
+			IPMediaItem[] unsaved = { (IPMediaItem)before.CreateItem(ItemTypes.Audio), (IPMediaItem)before.CreateItem(ItemTypes.SmartPlaylistQuery), MediaPlaylist.CreateForType(before, ItemTypes.Audio) };
 			bool shutdown = false, restarted = false;
 			MediaServerShutdown onShutdown = delegate { shutdown = true; };
 			MediaServerRestarted onRestart = delegate { restarted = true; };
@@ -494,6 +556,13 @@ namespace BraviVia.Tests.MediaServer
 				f.Stop();
 				Assert.ThrowsAny<Exception>(() => proxy.GetMediaContextNames());
 				Assert.True(shutdown);
+				// a save while the server is down is not taken for done
+				ArrayList saved = new ArrayList();
+				foreach (IPMediaItem item in unsaved)
+				{
+					try { item.UpdateDB(false); saved.Add(item.ItemType); }
+					catch (Exception) { }
+				}
 
 				f.Start();
 				for (int i = 0; i < 20 && !restarted; i++)
@@ -502,6 +571,7 @@ namespace BraviVia.Tests.MediaServer
 					catch (Exception) { Thread.Sleep(250); }
 				}
 				Assert.True(restarted);
+				Assert.Empty(saved);
 				IPMediaContext after = proxy.GetMediaContext(ContextNames.DefaultContext);
 				Assert.NotSame(before, after);
 				Assert.Equal(ContextNames.DefaultContext, after.GetName());

@@ -25,6 +25,9 @@ namespace BraviVia.Tests.MediaServer
 			item.Title = "Thunder";
 			MediaItemHelper.SetPathFromProperties("/media/<Artist>/<Artist> - <Title>", item);
 			Assert.Equal("/media/AC DC/AC DC - Thunder.mp3", item.StoragePath);
+			item.Title = "Mr. Blue";
+			MediaItemHelper.SetPathFromProperties("/media/<Title>", item);
+			Assert.Equal("/media/Mr. Blue.mp3", item.StoragePath);
 
 			AudioItem read = Song("/media/Abba/Gold/07 - Waterloo.mp3");
 			MediaItemHelper.SetPropertiesFromPath("/media/<Artist>/<Album>/<SubContainerIndex> - <Title>", read);

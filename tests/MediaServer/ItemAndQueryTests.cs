@@ -63,6 +63,9 @@ namespace BraviVia.Tests.MediaServer
 			Assert.Equal(new[] { 1 }, query.IndexOf(((AudioItem)query[1]).ID, ItemTypes.Audio));
 			query.PageSize = 2;
 			Assert.Equal("A", ((AudioItem)query[2]).Title);
+			query.PageSize = 1;
+			Assert.Equal("B", ((AudioItem)query[1]).Title);
+			Assert.False(((IBindingList)query).AllowRemove);
 
 			query.ExtendedCondition = "$PlayCount > 0";
 			query.Limit = 1;

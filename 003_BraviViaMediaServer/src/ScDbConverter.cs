@@ -117,24 +117,22 @@ namespace BraviVia.MediaServer
 
 		/// <summary>
 		/// The MediaServer DBPath value comes first. Otherwise the default database file under the
-		/// install's Main path is used, or null if neither exists. The keys are opened read-only and
-		/// closed again.
+		/// install's Main path is used, or null if neither exists. CreateSubKey creates missing
+		/// keys, so the check needs write access to the registry.
 		/// </summary>
 		public static string GetDatabaseLocation()
 		{
-			RegistryKey Key = Registry.LocalMachine.OpenSubKey(@"Software\Pinnacle Systems\ShowCenter\MediaServer");
+			RegistryKey Key = Registry.LocalMachine.CreateSubKey(@"Software\Pinnacle Systems\ShowCenter\MediaServer");
 			if (Key != null)
 			{
 				object Value = Key.GetValue("DBPath");
-				Key.Close();
 				if (Value != null)
 					return(string)Value;
 			}
-			Key = Registry.LocalMachine.OpenSubKey(@"Software\Pinnacle Systems\ShowCenter\Install");
+			Key = Registry.LocalMachine.CreateSubKey(@"Software\Pinnacle Systems\ShowCenter\Install");
 			if (Key != null)
 			{
 				object Value = Key.GetValue("Main path");
-				Key.Close();
 				if (Value != null)
 				{
 					string Str = (string)Value;

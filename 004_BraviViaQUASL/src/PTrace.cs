@@ -110,7 +110,7 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void DERR(Exception e)
 		{
-			DERR((PTraceModule)null, e);
+			DERR(null, e);
 		}
 
 		[Conditional("TRACE")]
@@ -129,13 +129,13 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void DERR(string message)
 		{
-			DERR((PTraceModule)null, message);
+			DERR(null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void DERR(string format, params object[] args)
 		{
-			DERR((PTraceModule)null, string.Format(format, args));
+			DERR(null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -158,13 +158,13 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void DW(string message)
 		{
-			DW((PTraceModule)null, message);
+			DW(null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void DW(string format, params object[] args)
 		{
-			DW((PTraceModule)null, string.Format(format, args));
+			DW(null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -185,13 +185,13 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void D1(string message)
 		{
-			D1((PTraceModule)null, message);
+			D1(null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void D1(string format, params object[] args)
 		{
-			D1((PTraceModule)null, string.Format(format, args));
+			D1(null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -212,13 +212,13 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void D2(string message)
 		{
-			D2((PTraceModule)null, message);
+			D2(null, message);
 		}
 
 		[Conditional("TRACE")]
 		public static void D2(string format, params object[] args)
 		{
-			D2((PTraceModule)null, string.Format(format, args));
+			D2(null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -289,7 +289,7 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void WriteLine(string format, params object[] args)
 		{
-			WriteLine((PTraceModule)null, string.Format(format, args));
+			WriteLine(null, string.Format(format, args));
 		}
 
 		[Conditional("TRACE")]
@@ -301,7 +301,7 @@ namespace BraviVia.QUASL
 		[Conditional("TRACE")]
 		public static void WriteLineDirect(string format, params object[] args)
 		{
-			WriteLineDirect((PTraceModule)null, format, args);
+			WriteLineDirect(null, format, args);
 		}
 
 		[Conditional("TRACE")]
@@ -430,9 +430,8 @@ namespace BraviVia.QUASL
 			}
 
 			// Indentation
-			string indent = String.Empty;
 			// Padding an empty string to m_IndentSize yields exactly that many spaces.
-			traceText += indent.PadRight(m_IndentSize, ' ');
+			traceText += String.Empty.PadRight(m_IndentSize, ' ');
 
 			// Message
 			traceText += message;

@@ -48,7 +48,7 @@ namespace BraviVia.QUASL
 			DERR("Failed to load type {0}!", args.Name);
 			return null;
 		}
-		// Event handler - unhandle exception
+		// Event handler - unhandled exception
 		private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{
 			// ExceptionObject holds an object, not necessarily an Exception, so ToString is used

@@ -55,8 +55,7 @@ namespace BraviVia.QUASL
 		{
 			// Returns the section wrapper; PTrace casts the result to PTraceSection and treats
 			// anything else as no config.
-			PTraceSection s = new PTraceSection(section);
-			return s;
+			return new PTraceSection(section);
 		}
 	}
 }//End of Namespace

@@ -99,12 +99,11 @@ namespace BraviVia.QUASL
 		{
 			// Hours only go up to 23; a span of a day or more loses its days, e.g. 25 hours shows
 			// as 01.
-			string str = String.Format("{0}:{1}:{2}.{3}", 
+			return String.Format("{0}:{1}:{2}.{3}", 
 				dt.Hours.ToString("D").PadLeft(2, '0'),
 				dt.Minutes.ToString("D").PadLeft(2, '0'),
 				dt.Seconds.ToString("D").PadLeft(2, '0'),
 				dt.Milliseconds.ToString("D").PadLeft(3, '0'));
-			return str;
 		}
 		#endregion
 		#endregion

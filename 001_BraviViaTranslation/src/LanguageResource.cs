@@ -109,10 +109,10 @@ namespace BraviVia.Translation
 			}
 
 			// reading
-			StringTable LoadedstringTable=ReadResource(filename, bClearExisting);
+			StringTable loadedStringTable=ReadResource(filename, bClearExisting);
 
 			// new file with a reference ??
-			int referenceCultureId=LoadedstringTable.ReferenceCultureId;
+			int referenceCultureId=loadedStringTable.ReferenceCultureId;
 
 			// A reference language set in the file fills in missing entries from that language's
 			// file, read from the same directory.
@@ -120,18 +120,18 @@ namespace BraviVia.Translation
 			{
 				filename=GetResourceFilename(aBasePath, aResourceName, new CultureInfo(referenceCultureId));
 
-				LanguageResource.ReferenceXmlStringTableReader referenceSTReader=new ReferenceXmlStringTableReader(filename, LoadedstringTable);
+				LanguageResource.ReferenceXmlStringTableReader referenceSTReader=new ReferenceXmlStringTableReader(filename, loadedStringTable);
 
 				referenceSTReader.Read();
 			}
 
 			if (bClearExisting) 
 			{
-				SetStringTable(LoadedstringTable);
+				SetStringTable(loadedStringTable);
 			}
 			else
 			{
-				AddStringsToCurrentStringTable(LoadedstringTable);
+				AddStringsToCurrentStringTable(loadedStringTable);
 			}
 		}
 

@@ -9,10 +9,10 @@ namespace BraviVia.Translation
 			// The key is the type name relative to its namespace plus the key, e.g. type
 			// A.B.Outer+Inner and key "X" give "Outer.Inner.X"; a type with no namespace makes
 			// Namespace null and this line throws.
-			string newky = String.Format("{0}.{1}", type.FullName.Substring(type.Namespace.Length + 1), key);
+			string newKey = String.Format("{0}.{1}", type.FullName.Substring(type.Namespace.Length + 1), key);
 			// Nested type names use '+', which is turned into '.' so keys read as dotted paths.
-			newky = newky.Replace('+', '.');
-			return Translator.Global.Localize(newky);
+			newKey = newKey.Replace('+', '.');
+			return Translator.Global.Localize(newKey);
 		}
 		public static void Localize(System.Windows.Forms.Control control, bool deep)
 		{
@@ -54,7 +54,7 @@ namespace BraviVia.Translation
 			// and the rest is GB; 1536 gives 1.50 KB with "f".
 			if (val < 0x0400)
 			{
-				convert = (float) val;
+				convert = val;
 				unit = "Bytes";
 			}
 			else if (val < 0x100000)
@@ -92,7 +92,7 @@ namespace BraviVia.Translation
 			// Rates step by 1000, not 1024: 1500 gives 1.50 Kb/s and 2500000 gives 2.50 Mb/s.
 			if (val < 1000)
 			{
-				convert = (float) val;
+				convert = val;
 				unit = "Bit/s";
 			}
 			else if (val < 1000000)

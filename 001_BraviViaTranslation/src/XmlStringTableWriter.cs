@@ -15,59 +15,59 @@ namespace BraviVia.Translation
 
 		protected override void Save()
 		{
-			System.Xml.XmlTextWriter MyXmlStringTableWriter = null;
+			System.Xml.XmlTextWriter writer = null;
 			try
 			{
-				MyXmlStringTableWriter = new System.Xml.XmlTextWriter(filename, System.Text.Encoding.UTF8);
-				MyXmlStringTableWriter.Formatting = System.Xml.Formatting.Indented;
-				CultureInfo MyCurrentLanguage = new CultureInfo(stringTable.CultureId);
-				CultureInfo MyReferenceLanguage = new CultureInfo(stringTable.ReferenceCultureId);
-				MyXmlStringTableWriter.WriteStartDocument();
-				MyXmlStringTableWriter.WriteRaw("\r\n");
+				writer = new System.Xml.XmlTextWriter(filename, System.Text.Encoding.UTF8);
+				writer.Formatting = System.Xml.Formatting.Indented;
+				CultureInfo currentLanguage = new CultureInfo(stringTable.CultureId);
+				CultureInfo referenceLanguage = new CultureInfo(stringTable.ReferenceCultureId);
+				writer.WriteStartDocument();
+				writer.WriteRaw("\r\n");
 				// The timestamp uses the current culture's date format.
-				MyXmlStringTableWriter.WriteComment(string.Format("Last updated: {0}", DateTime.Now.ToString()));
-				MyXmlStringTableWriter.WriteRaw("\r\n");
-				MyXmlStringTableWriter.WriteStartElement(BraviVia.Translation.Consts.STRINGTABLE_ELEMENT);
-				MyXmlStringTableWriter.WriteAttributeString(BraviVia.Translation.Consts.LANGUAGE_ATTRIBUTE, MyCurrentLanguage.Name);
+				writer.WriteComment(string.Format("Last updated: {0}", DateTime.Now.ToString()));
+				writer.WriteRaw("\r\n");
+				writer.WriteStartElement(BraviVia.Translation.Consts.STRINGTABLE_ELEMENT);
+				writer.WriteAttributeString(BraviVia.Translation.Consts.LANGUAGE_ATTRIBUTE, currentLanguage.Name);
 				// The reference language attribute is left out when the reference culture is the
 				// invariant culture.
-				if (CultureInfo.InvariantCulture.LCID != MyReferenceLanguage.LCID)
+				if (CultureInfo.InvariantCulture.LCID != referenceLanguage.LCID)
 				{
-					MyXmlStringTableWriter.WriteAttributeString(BraviVia.Translation.Consts.REFERENCE_LANGUAGE_ATTRIBUTE, MyReferenceLanguage.Name);
+					writer.WriteAttributeString(BraviVia.Translation.Consts.REFERENCE_LANGUAGE_ATTRIBUTE, referenceLanguage.Name);
 				}
 				
 				// These calls add attributes to the root element, so they must run before the
 				// first string element is written.
-				SaveCurrentLanguageName(MyXmlStringTableWriter);
-				SaveCurrentVersion(MyXmlStringTableWriter);
+				SaveCurrentLanguageName(writer);
+				SaveCurrentVersion(writer);
 
-				System.Collections.SortedList MySortedList = new System.Collections.SortedList();
+				System.Collections.SortedList sortedList = new System.Collections.SortedList();
 				foreach (System.Collections.DictionaryEntry DE in this.StringTable)
 				{
-					MySortedList.Add(DE.Key, DE.Value);
+					sortedList.Add(DE.Key, DE.Value);
 				}
 
-				foreach (System.Collections.DictionaryEntry DE in MySortedList)
+				foreach (System.Collections.DictionaryEntry DE in sortedList)
 				{
 					string Key = (string)DE.Key;
 					string Value = (string)DE.Value;
-					MyXmlStringTableWriter.WriteStartElement(BraviVia.Translation.Consts.STRING_ELEMENT);
-					WriteStringAttributes(MyXmlStringTableWriter, Key);
-					MyXmlStringTableWriter.WriteString(Value);
-					MyXmlStringTableWriter.WriteFullEndElement();
+					writer.WriteStartElement(BraviVia.Translation.Consts.STRING_ELEMENT);
+					WriteStringAttributes(writer, Key);
+					writer.WriteString(Value);
+					writer.WriteFullEndElement();
 				}
 
-				MyXmlStringTableWriter.WriteEndElement();
-				MyXmlStringTableWriter.WriteEndDocument();
+				writer.WriteEndElement();
+				writer.WriteEndDocument();
 			}
 			finally
 			{
 				// The writer is null if its constructor threw. Otherwise it is closed even when
 				// writing failed part way.
-				if (MyXmlStringTableWriter != null)
+				if (writer != null)
 				{
-					MyXmlStringTableWriter.Flush();
-					MyXmlStringTableWriter.Close();
+					writer.Flush();
+					writer.Close();
 				}
 			}
 		}

@@ -84,7 +84,7 @@ namespace DORLELIOConnect
 				{
 					// The context is fetched only after a confirmed connection, so a non-null
 					// field always means a usable context and later calls skip reconnecting.
-					_media_context = ((IPMediaServer)proxy).GetMediaContext(null);
+					_media_context = proxy.GetMediaContext(null);
 					return true;
 				}
 			}
@@ -127,7 +127,7 @@ namespace DORLELIOConnect
 						}
 					}			      
 
-          // Add a refrence to the item to the transaction to be executed
+          // Add a reference to the item to the transaction to be executed
       		transaction.AddMedia(new_item, TransactionFlags.AddOrUpdate);
 
           //Execute actual transaction

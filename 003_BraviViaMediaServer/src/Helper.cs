@@ -81,7 +81,7 @@ namespace BraviVia.MediaServer
 
 		public static bool IsValidPath(string pathname, string excludes)
 		{
-			FileAttributes attribs = (FileAttributes)FileAttributes.System;
+			FileAttributes attribs = FileAttributes.System;
 
 			try
 			{
@@ -122,7 +122,7 @@ namespace BraviVia.MediaServer
 				if(!quick)
 				{
 					// Check for existence + check for hidden/system files
-					FileAttributes attribs = (FileAttributes)(FileAttributes.Hidden | FileAttributes.System);
+					FileAttributes attribs = FileAttributes.Hidden | FileAttributes.System;
 					FileInfo fi = new FileInfo(filename);
 					if(!fi.Exists || (fi.Attributes & attribs) != 0)
 						return false;

@@ -44,7 +44,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Type")]
 		public int Type 
@@ -75,7 +75,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Description",Size=1024)]
 		public string Description 

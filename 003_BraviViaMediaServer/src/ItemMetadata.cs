@@ -43,7 +43,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("MediaItemID")]
 		public int MediaItemID 
@@ -72,7 +72,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Data1",Size=64)]
 		public string Data1 
@@ -97,7 +97,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Data2",Size=64)]
 		public string Data2 
@@ -121,7 +121,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Data3",Size=64)]
 		public string Data3 
@@ -146,7 +146,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Data4",Size=64)]
 		public string Data4 

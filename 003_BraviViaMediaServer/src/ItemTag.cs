@@ -43,7 +43,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("KeywordID")]
 		public int KeywordID 
@@ -70,7 +70,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("MediaItemID")]
 		public int MediaItemID 
@@ -95,7 +95,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("MetadataID")]
 		public int MetadataID 
@@ -124,7 +124,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("InPoint")]
 		public long InPoint 
@@ -153,7 +153,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("OutPoint")]
 		public long OutPoint 

@@ -51,7 +51,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("AAverageLevel")]
 		public int aAverageLevel 
@@ -84,7 +84,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ABitsPerSample")]
 		public int aBitsPerSample 
@@ -116,7 +116,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ABitRate")]
 		public int aBitRate 
@@ -149,7 +149,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ABeatsPerMinute")]
 		public int aBeatsPerMinute 
@@ -175,7 +175,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("AChannels")]
 		public int aChannels 
@@ -214,7 +214,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ACompressionType")]
 		public int aCompressionType 
@@ -250,7 +250,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ACompressionSubtype")]
 		public int aCompressionSubtype 
@@ -287,7 +287,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ADuration")]
 		public long aDuration 
@@ -324,7 +324,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ALanguage")]
 		public int aLanguage 
@@ -353,7 +353,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("APeakLevel")]
 		public int aPeakLevel 
@@ -390,7 +390,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("APreferredCodec")]
 		public System.Guid aPreferredCodec 
@@ -420,7 +420,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("ASampleRate")]
 		public int aSampleRate 
@@ -450,7 +450,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("AStreamCount")]
 		public int aStreamCount 
@@ -484,7 +484,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("AStreamIndex")]
 		public int aStreamIndex 
@@ -519,7 +519,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("AStreamSubtype")]
 		public System.Guid aStreamSubtype 
@@ -554,7 +554,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VAspectRatio")]
 		public double vAspectRatio 
@@ -580,7 +580,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VBitsPerPixel")]
 		public int vBitsPerPixel 
@@ -609,7 +609,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VBitRate")]
 		public int vBitRate 
@@ -637,7 +637,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VCompressionType")]
 		public int vCompressionType 
@@ -669,7 +669,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VCompressionSubtype")]
 		public int vCompressionSubtype 
@@ -695,7 +695,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VDisplayMode")]
 		public DisplayModes vDisplayMode 
@@ -729,7 +729,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VDuration")]
 		public long vDuration 
@@ -764,7 +764,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VFrameRate")]
 		public double vFrameRate 
@@ -791,7 +791,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VHeight")]
 		public int vHeight 
@@ -824,7 +824,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VPreferredCodec")]
 		public System.Guid vPreferredCodec 
@@ -850,7 +850,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VStreamCount")]
 		public int vStreamCount 
@@ -886,7 +886,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VStreamIndex")]
 		public int vStreamIndex 
@@ -917,7 +917,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VStreamSubtype")]
 		public System.Guid vStreamSubtype 
@@ -944,7 +944,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("VWidth")]
 		public int vWidth 
@@ -1010,7 +1010,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("AspectRatio")]
 		public double iAspectRatio 
@@ -1038,7 +1038,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("BitsPerPixel")]
 		public int iBitsPerPixel 
@@ -1064,7 +1064,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("CompressionType")]
 		public int iCompressionType 
@@ -1090,7 +1090,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("CompressionSubtype")]
 		public int iCompressionSubtype 
@@ -1116,7 +1116,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("DisplayMode")]
 		public DisplayModes iDisplayMode 
@@ -1142,7 +1142,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Height")]
 		public int iHeight 
@@ -1170,7 +1170,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Rotation")]
 		public double iRotation 
@@ -1196,7 +1196,7 @@ namespace BraviVia.MediaServer
 		/// <exception cref="MediaServerException">See ErrorCode property for cause.
 		/// <br>MediaServerResult.NotConnected - context is not bound to the database.</br>
 		/// <br>MediaServerResult.DatabaseFailure - database access error occurred.</br>
-		/// <br>MediaServerResulr.Unknown - an unknown error occurred.</br>
+		/// <br>MediaServerResult.Unknown - an unknown error occurred.</br>
 		/// </exception> 
 		[DataField("Width")]
 		public int iWidth 

@@ -736,16 +736,16 @@ namespace BraviVia.MediaServer
 				sb.AppendFormat (" FROM {0} ", TableName);
 			}
 
-			bool hasConditon = (Condition != null && Condition.Length > 0);
+			bool hasCondition = (Condition != null && Condition.Length > 0);
 			bool hasExtendCond = (ExtendedCondition != null && ExtendedCondition.Length > 0);
 			
-			if (hasConditon || hasExtendCond)
+			if (hasCondition || hasExtendCond)
 				sb.AppendFormat ("WHERE ");
 			
-			if (hasConditon)
+			if (hasCondition)
 				sb.Append (Condition);
 			
-			if (hasConditon)
+			if (hasCondition)
 				if (hasExtendCond)
 					sb.Append (" AND ");
 			
@@ -863,10 +863,9 @@ namespace BraviVia.MediaServer
 						if (obj is IPMediaItem)
 							className = ((IPMediaItem)obj).ItemType.ToString();
 					
-						Type[] itfs = type.GetInterfaces();
-						foreach (Type Itype in m_ITypes)
+						foreach (Type interfaceType in m_ITypes)
 						{
-							Type itf = type.GetInterface(Itype.Name);
+							Type itf = type.GetInterface(interfaceType.Name);
 							if (itf == null)
 								continue;
 							
@@ -876,14 +875,14 @@ namespace BraviVia.MediaServer
 								PropertyInfo p = type.GetProperty(prop.Name);
 								if (p != null)
 								{
-									BaseFieldAttribute[] BaseFieldAttribute_atts = (BaseFieldAttribute[])p.GetCustomAttributes (typeof(BaseFieldAttribute), true);
-									if (BaseFieldAttribute_atts.Length > 0)
+									BaseFieldAttribute[] fieldAtts = (BaseFieldAttribute[])p.GetCustomAttributes (typeof(BaseFieldAttribute), true);
+									if (fieldAtts.Length > 0)
 									{
 										string mappedName = className +  "." + itf.Name + "." + p.Name;
-										m_MappedNames.Add (mappedName, BaseFieldAttribute_atts[0].ColumnName);
+										m_MappedNames.Add (mappedName, fieldAtts[0].ColumnName);
 										
 										mappedName = className +  "." + p.Name;
-										m_MappedNames.Add (mappedName, BaseFieldAttribute_atts[0].ColumnName);
+										m_MappedNames.Add (mappedName, fieldAtts[0].ColumnName);
 									}                            	
 								}
 							}
@@ -1013,9 +1012,9 @@ namespace BraviVia.MediaServer
 				{
 					source = sb.ToString();
 					
-					string quaslDLLLoc = GetType().Assembly.Location;
+					string assemblyLocation = GetType().Assembly.Location;
 					
-					string[] references = new string[] {"System.dll", quaslDLLLoc};
+					string[] references = new string[] {"System.dll", assemblyLocation};
 					m_CompiledAssembly = Compile ("CompiledAdapter", source, references);
 				}
 				catch (Exception e)

@@ -567,7 +567,7 @@ namespace BraviVia.MediaServer
 		/// Checks the state of IPMediaDatabaseSink
 		/// Hooks or unhooks as appropriate from MediaContext's database
 		/// </summary>
-		private void __CheckIPMediaDatabaseSink(bool bForceUndavise)
+		private void __CheckIPMediaDatabaseSink(bool bForceUnadvise)
 		{
 			// Subscribed while handlers exist; unsubscribed when none are left or when an
 			// unsubscribe is forced. m_bAdvised becomes true even without a context, so a later
@@ -578,7 +578,7 @@ namespace BraviVia.MediaServer
 				// use try/catch here since the object might not be advised
 				try
 				{
-					if (m_ChangedEvent == null || bForceUndavise)
+					if (m_ChangedEvent == null || bForceUnadvise)
 					{
 						if (m_Context != null)
 						{

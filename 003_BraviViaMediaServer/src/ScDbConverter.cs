@@ -1042,7 +1042,7 @@ namespace BraviVia.MediaServer
 									try
 									{
 										Playlist = MediaPlaylist.CreateForType(m_Context,PLType);
-										((IPMediaItem)Playlist).DisplayName = (string)row["Name"];
+										Playlist.DisplayName = (string)row["Name"];
 										string Link= XmlReader.GetAttribute("link");
 										if (Link != null)
 											LinkHash.Add((int)row["UIDContent"],int.Parse(Link));

@@ -205,7 +205,7 @@ namespace BraviVia.MediaServer
 				}
 
 				Array a;
-				a = a = Array.CreateInstance(typeof(ParentalControls), aList.Count);
+				a = Array.CreateInstance(typeof(ParentalControls), aList.Count);
 				aList.CopyTo(a);
 				return a;
 			}
@@ -232,7 +232,7 @@ namespace BraviVia.MediaServer
 			{
 				list.Add(e.Current.ToString());
 			}
-			string[] sNames = (string[]) (Array) Array.CreateInstance(typeof(string), list.Count);
+			string[] sNames = (string[]) Array.CreateInstance(typeof(string), list.Count);
 			list.CopyTo(sNames);
 			return sNames;
 		}

@@ -14,7 +14,7 @@ namespace BraviVia.MediaServer
 		/// Duration unit is 100-nanosecond ticks, so one second is 10,000,000 and one hour is
 		/// 36,000,000,000.
 		/// </summary>
-		private const long c_1S = 10 * 1000 * 1000;
+		private const long c_1S = (long)TimeConstants.Units;
 		private const long c_1M = c_1S * 60;
 		private const long c_1H = c_1M * 60;
 		#endregion
